@@ -337,15 +337,4 @@ namespace LastMinuteGame.Core
             }
         }
     }
-
-    /// <summary>
-    /// Selects which of the three groups a Get or Set call addresses; the names match the section
-    /// headers Load recognises.
-    /// </summary>
-    public enum SettingsCategory
-    {
-        Core,
-        Physics,
-        Game
-    }
 }

@@ -242,14 +242,14 @@ namespace LastMinuteGame.GUI
         private MagicFlyingPressedButton[] playersFlyingButtons;
         /// <summary>
         /// Draws the intro image with a prompt 40 pixels above the bottom centre. The button word
-        /// follows the controller type: "Menu" for Xbox360, "Start" for any other type.
+        /// follows the controller type: "Menu" for XboxOne, "Start" for any other type.
         /// </summary>
         public void DrawInputIntro()
         {
             this.spriteBatch.Begin();
 
             IntroScreen.Draw(spriteBatch, IntroScreen.Scale);
-            DrawStringOutlined(Fonts["spriteFont18"], "Press " + (Controller.ControllerType == ControllerTypes.Xbox360 ? "Menu" : "Start") + " to continue...", ScreenAlignment.CenterBottom, new Vector2(0, -40f), TextAlignment.Center, Color.White, 5f);
+            DrawStringOutlined(Fonts["spriteFont18"], "Press " + (Controller.ControllerType == ControllerType.XboxOne ? "Menu" : "Start") + " to continue...", ScreenAlignment.CenterBottom, new Vector2(0, -40f), TextAlignment.Center, Color.White, 5f);
 
             this.spriteBatch.End();
         }
@@ -543,9 +543,9 @@ namespace LastMinuteGame.GUI
                 spriteBatch.DrawString(Fonts["menuSpriteFont36"], "ROUND TIME : " + LastMinuteGame.GameLogic.RoundTimer.ToString(), new Vector2(screenWidth * 0.1f, screenHeight * 0.35f), menuColor);
                 spriteBatch.DrawString(Fonts["menuSpriteFont36"], "ROUND LIMIT : " + LastMinuteGame.GameLogic.RoundLimit.ToString(), new Vector2(screenWidth * 0.1f, screenHeight * 0.45f), sette1);
                 spriteBatch.DrawString(Fonts["menuSpriteFont36"], "TRAPS ACTIVE WHOLE TIME: " + (LastMinuteGame.GameLogic.TrapsAreActiveImmediatly ? "ON" : "OFF"), new Vector2(screenWidth * 0.1f, screenHeight * 0.55f), sette2);
-                // The controller line reads "XBOX ONE" when ControllerType is Xbox360 and "PS4"
+                // The controller line reads "XBOX ONE" when ControllerType is XboxOne and "PS4"
                 // for any other type.
-                spriteBatch.DrawString(Fonts["menuSpriteFont36"], "CONTROLLER: " + (Controller.ControllerType == ControllerTypes.Xbox360 ? "XBOX ONE" : "PS4"), new Vector2(screenWidth * 0.1f, screenHeight * 0.65f), sette4);
+                spriteBatch.DrawString(Fonts["menuSpriteFont36"], "CONTROLLER: " + (Controller.ControllerType == ControllerType.XboxOne ? "XBOX ONE" : "PS4"), new Vector2(screenWidth * 0.1f, screenHeight * 0.65f), sette4);
                 spriteBatch.DrawString(Fonts["menuSpriteFont36"], "EXIT & SAVE", new Vector2(screenWidth * 0.1f, screenHeight * 0.8f), sette5);
             }
 

@@ -221,9 +221,9 @@ namespace LastMinuteGame.Game
             if (Active)
             {
                 // The second argument is true outside active play (Paused, PreGameScreen,
-                // MainMenu, GameOver), in the same way AbstractBehaviour passes true while paused.
+                // Menu, GameOver), in the same way AbstractBehaviour passes true while paused.
                 Cooldown.Update(gameTime, game.GameLogic.State == GameState.Paused ||
-                    game.GameLogic.State == GameState.PreGameScreen || game.GameLogic.State == GameState.MainMenu ||
+                    game.GameLogic.State == GameState.PreGameScreen || game.GameLogic.State == GameState.Menu ||
                     game.GameLogic.State == GameState.GameOver);
 
                 // Restarts the timer as soon as it becomes usable, so spawning repeats every

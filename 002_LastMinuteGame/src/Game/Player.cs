@@ -439,10 +439,10 @@ namespace LastMinuteGame.Game {
             // twice as long and halves speed through its 0.5 factor.
             float effectLength = 4;
             Traps = new List<AbstractBehaviour>() {
-                new StunBehaviour(LastMinuteGame, effectLength),
-                new MaxSpeedBehaviour(LastMinuteGame, 2 * effectLength, 0.5f),
-                new DropItemsAndLockMovingThemBehaviour(LastMinuteGame, effectLength),
-                new TurnOffLightsBehaviour(LastMinuteGame, effectLength)
+                new StunBehaviour(LastMinuteGame, effectLength, true),
+                new MaxSpeedBehaviour(LastMinuteGame, 2 * effectLength, 0.5f, true),
+                new DropItemsAndLockMovingThemBehaviour(LastMinuteGame, effectLength, true),
+                new TurnOffLightsBehaviour(LastMinuteGame, effectLength, true)
             };
 
             // Traps, TrapsNumber and TrapModels are parallel lists of four; adding a trap kind

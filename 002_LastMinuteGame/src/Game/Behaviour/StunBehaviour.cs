@@ -25,7 +25,7 @@ namespace LastMinuteGame.Game.Behaviour
 		{
 			player.MovementLockedModifiers.Remove(ID);
 			// Idle is set whatever state the player had before the stun.
-			player.CurrentState = Game.Player.State.Idle;
+			player.CurrentState = Player.State.Idle;
 
 			base.EndEffect(player);
 		}
@@ -34,7 +34,7 @@ namespace LastMinuteGame.Game.Behaviour
 		public override void StartEffect(Player player)
 		{
 			player.MovementLockedModifiers.Add(ID, true);
-			player.CurrentState = Game.Player.State.Stunned;
+			player.CurrentState = Player.State.Stunned;
 
 			base.StartEffect(player);
 		}
