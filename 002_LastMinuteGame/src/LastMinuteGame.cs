@@ -373,6 +373,7 @@ namespace LastMinuteGame
             #region GameLogic
             // Round time and round limit are read from the Game category of the settings.
             GameLogic = new Logic(Settings.Get<float>(SettingsCategory.Game, "RoundTime"), Settings.Get<int>(SettingsCategory.Game, "RoundLimit"), this);
+            GameLogic.TrapsAreActiveImmediatly = Settings.Get<bool>(SettingsCategory.Game, "TrapsWorkingAfterPlacingInstatly");
 
 
             // Overrides the 2.2 default; changes made later with F11 and F12 only change the

@@ -57,7 +57,7 @@ namespace LastMinuteGame.Core
         /// Folder for the file, ending in a separator so filename can be appended directly; Save
         /// creates the folder if it is missing.
         /// </summary>
-        public static readonly string Path = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\LastMinuteGame\\";
+        public static readonly string Path = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + System.IO.Path.DirectorySeparatorChar + "LastMinuteGame" + System.IO.Path.DirectorySeparatorChar;
         /// <summary>
         /// Single shared instance, created lazily by whichever static method runs first.
         /// </summary>

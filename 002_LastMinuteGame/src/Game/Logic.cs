@@ -319,6 +319,7 @@ namespace LastMinuteGame.Game
             {
                 ExitPlayerOne = false;
                 ExitPlayerTwo = false;
+                RoundCount = 0;
 
                 roundSound.Stop(AudioStopOptions.Immediate);
                 roundTheme.Stop(AudioStopOptions.Immediate);

@@ -316,8 +316,10 @@ namespace LastMinuteGame.Game
 		/// </summary>
 		public void RoundEnd()
 		{
-			TrapsDefusedThisTurnPl1 = pl1.Points - previousRoundPl1;
-			TrapsDefusedThisTurnPl2 = pl2.Points - previousRoundPl2;
+			TrapsDefusedThisTurnPl1 = pl1.TrapsDefused;
+			TrapsDefusedThisTurnPl2 = pl2.TrapsDefused;
+			PointsStolenThisRoundPl1 = pl1.FoodStolenThisTurn;
+			PointsStolenThisRoundPl2 = pl2.FoodStolenThisTurn;
 
 			SavedThisRoundPl1 = 0;
 			SavedThisRoundPl2 = 0;
@@ -353,8 +355,7 @@ namespace LastMinuteGame.Game
 			previousRoundPl1 = pl1.Points;
 			previousRoundPl2 = pl2.Points;
 
-			// Totals only grow by this round's values. The PointsStolenThisRound fields are added
-			// as they stand, since they are not computed in this class.
+			// Totals only grow by this round's values.
 			TotalSavedPl1 += SavedThisRoundPl1;
 			TotalSavedPl2 += SavedThisRoundPl2;
 			TotalStealedPl1 += PointsStolenThisRoundPl1;
