@@ -169,6 +169,9 @@ namespace LastMinuteGame
             // Calls LoadContent, so everything LoadContent reads must already be set up above this
             // line.
             base.Initialize();
+            // DesktopGL re-centres the window when the device takes the display-sized back
+            // buffer, so the window is pinned to the top-left corner again.
+            Window.Position = new Point(0, 0);
         }
 
         public void InitializeImages(ControllerType type) {
