@@ -13,4 +13,4 @@ fi
 export MGFXC_WINE_PATH="${MGFXC_WINE_PATH:-$HOME/.wine-mgfxc}"
 bash tools/wine-fxc/setup.sh "$MGFXC_WINE_PATH"
 dotnet build LastMinuteGame.sln
-ALSOFT_DRIVERS=null xvfb-run -a -s "-screen 0 1280x720x24" dotnet test LastMinuteGame.sln --no-build
+ALSOFT_DRIVERS=null xvfb-run -a -s "-screen 0 1920x1080x24" dotnet test LastMinuteGame.sln --no-build

@@ -1,6 +1,9 @@
 /*
  * Mirror surface: reflects the view ray about the surface normal and looks the result up in the
  * baked environment cube map. InverseWorld is the transposed inverse of World, used for normals.
+ * It is declared 3x3: Entity writes it with SetValueTranspose, whose 3x3 layout is the one the
+ * shader reads, while a float4x4 cut down to its 3x3 part becomes a 4x3 parameter that the
+ * transposed write scrambles.
  */
 #if OPENGL
 #define VS_SHADERMODEL vs_3_0
@@ -13,7 +16,7 @@
 float4x4 World;
 float4x4 View;
 float4x4 Projection;
-float4x4 InverseWorld;
+float3x3 InverseWorld;
 float3 CameraPosition;
 texture EnvironmentMap;
 
@@ -40,7 +43,7 @@ VertexShaderOutput MainVS(float4 position : POSITION0, float3 normal : NORMAL0)
     float4 worldPosition = mul(float4(position.xyz, 1), World);
     output.Position = mul(mul(worldPosition, View), Projection);
     output.WorldPosition = worldPosition.xyz;
-    output.Normal = mul(normal, (float3x3)InverseWorld);
+    output.Normal = mul(normal, InverseWorld);
     return output;
 }
 

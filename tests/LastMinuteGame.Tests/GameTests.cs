@@ -79,6 +79,35 @@ namespace LastMinuteGame.Tests
         }
 
         [Fact]
+        public void MirrorReflectsTheKitchenFloorNotTheSky()
+        {
+            fixture.Run(() => {
+                var logic = Game.GameLogic;
+                logic.State = GameState.PlayingDay;
+                var cam = Game.Cameras[0];
+                var (position, view) = (cam.CameraPosition, cam.View);
+                // Above and in front of the mirror on (1, 7), whose face looks along +z.
+                cam.CameraPosition = new Vector3(10, 20, -45);
+                cam.View = Matrix.CreateLookAt(cam.CameraPosition, new Vector3(10, 9, -73.6f), Vector3.Up);
+                Game.DrawFrame();
+
+                int width = Game.GraphicsDevice.PresentationParameters.BackBufferWidth;
+                var pixels = new Color[width * Game.GraphicsDevice.PresentationParameters.BackBufferHeight];
+                Game.GraphicsDevice.GetBackBufferData(pixels);
+                Func<Vector3, Vector3> at = world => {
+                    var s = cam.Viewport.Project(world, cam.Projection, cam.View, Matrix.Identity);
+                    return pixels[(int)s.Y * width + (int)s.X].ToVector3();
+                };
+                var mirror = at(new Vector3(10, 9, -73.6f));
+                var floor = at(new Vector3(10, 0, -60));
+                var sky = pixels[5 * width + cam.Viewport.Width / 2].ToVector3();
+                (cam.CameraPosition, cam.View) = (position, view);
+                Assert.True(Vector3.Distance(mirror, floor) < Vector3.Distance(mirror, sky),
+                    $"mirror {mirror} is nearer the sky {sky} than the floor {floor}");
+            });
+        }
+
+        [Fact]
         public void WallsAndTablesStopAPlayerWhileOpenFloorDoesNot()
         {
             fixture.Run(() => {
