@@ -22,7 +22,7 @@ namespace LastMinuteGame.Tests
 
         public void Step(double seconds = 1 / 60.0) => Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(seconds)));
 
-        static List<Keys> HeldKeys => (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        public static List<Keys> HeldKeys => (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 
         /// <summary>Holds the keys for one Update of the given length, then releases them for another.</summary>
         public void Tap(double seconds, params Keys[] keys)

@@ -25,7 +25,7 @@ namespace LastMinuteGame.Tests
 
         static GameTime Elapsed(double seconds) => new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(seconds));
 
-        static void Teleport(Player player, Point tile)
+        internal static void Teleport(Player player, Point tile)
         {
             var offset = tile.ToWorld() - player.Transform.Position;
             player.Transform.Position += offset;
