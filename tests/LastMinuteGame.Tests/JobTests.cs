@@ -237,7 +237,7 @@ namespace LastMinuteGame.Tests
                 StartDay();
                 var (thief, rival) = (Game.Players[0], Game.Players[1]);
                 // By day the rival, facing north from (15, 0), lays a stun trap on (15, 1).
-                while (rival.CurrentTrap != 0)
+                for (int i = 0; i < 10 && rival.CurrentTrap != 0; i++)
                     Game.Tap(Frame, Keys.N);
                 Game.Tap(Frame, Keys.L);
                 var trap = Assert.IsType<Trap>(Game.Map.Tiles[new Point(15, 1)].Dynamic);
