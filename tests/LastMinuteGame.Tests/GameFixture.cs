@@ -18,9 +18,11 @@ namespace LastMinuteGame.Tests
 {
     public class TestGame : LastMinuteGame
     {
-        public void DrawFrame() => Draw(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1 / 60.0)));
+        public static GameTime Elapsed(double seconds) => new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(seconds));
 
-        public void Step(double seconds = 1 / 60.0) => Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(seconds)));
+        public void DrawFrame() => Draw(Elapsed(1 / 60.0));
+
+        public void Step(double seconds = 1 / 60.0) => Update(Elapsed(seconds));
 
         public static List<Keys> HeldKeys => (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 

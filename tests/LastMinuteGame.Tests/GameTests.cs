@@ -23,8 +23,6 @@ namespace LastMinuteGame.Tests
 
         public GameTests(GameFixture fixture) => this.fixture = fixture;
 
-        static GameTime Elapsed(double seconds) => new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(seconds));
-
         internal static void Teleport(Player player, Point tile)
         {
             var offset = tile.ToWorld() - player.Transform.Position;
@@ -139,7 +137,7 @@ namespace LastMinuteGame.Tests
                 Assert.Contains(player, oven.TriggerCallers);
 
                 Teleport(player, new Point(3, 4));
-                oven.Update(Elapsed(0.016));
+                oven.Update(TestGame.Elapsed(0.016));
                 Assert.DoesNotContain(player, oven.TriggerCallers);
             });
         }
@@ -156,12 +154,12 @@ namespace LastMinuteGame.Tests
                     new StunBehaviour(Game, 4, true), Game.TriggerModel, 80, true);
 
                 trap.Use(player);
-                trap.Update(Elapsed(0.016));
+                trap.Update(TestGame.Elapsed(0.016));
                 Assert.Contains(player, trap.SpecialTriggerCallers);
                 Assert.NotNull(trap.DefuseKit);
 
                 Teleport(player, new Point(5, 1));
-                trap.Update(Elapsed(0.016));
+                trap.Update(TestGame.Elapsed(0.016));
                 Assert.DoesNotContain(player, trap.SpecialTriggerCallers);
                 Assert.Null(trap.DefuseKit);
                 Game.Minigames.Clear();
@@ -185,21 +183,21 @@ namespace LastMinuteGame.Tests
                 var stun = player.Clips[(int)ClipID.TrapCatched];
                 var idle = player.Clips[(int)ClipID.Idle];
                 Func<AnimationAux.AnimationClip, double, Matrix> poseAt = (clip, t) => {
-                    player.PlayClip(clip, false).Update(Elapsed(t));
+                    player.PlayClip(clip, false).Update(TestGame.Elapsed(t));
                     return upper.AnimatedTransform.Value;
                 };
                 var walkingQuarter = poseAt(walking, walking.Duration / 4);
                 var idleQuarter = poseAt(idle, idle.Duration / 4);
                 Assert.NotEqual(poseAt(walking, walking.Duration), walkingQuarter);
 
-                player.PlayClip(walking, true).Update(Elapsed(walking.Duration * 1.25));
+                player.PlayClip(walking, true).Update(TestGame.Elapsed(walking.Duration * 1.25));
                 AssertSamePose(walkingQuarter, upper.AnimatedTransform.Value);
 
                 var anim = player.PlayClip(stun, false, walking, idle);
-                anim.Update(Elapsed(stun.Duration + walking.Duration / 4));
+                anim.Update(TestGame.Elapsed(stun.Duration + walking.Duration / 4));
                 AssertSamePose(walkingQuarter, upper.AnimatedTransform.Value);
-                anim.Update(Elapsed(walking.Duration * 3 / 4));
-                anim.Update(Elapsed(idle.Duration * 2.25));
+                anim.Update(TestGame.Elapsed(walking.Duration * 3 / 4));
+                anim.Update(TestGame.Elapsed(idle.Duration * 2.25));
                 AssertSamePose(idleQuarter, upper.AnimatedTransform.Value);
             });
         }
