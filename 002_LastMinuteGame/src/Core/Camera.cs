@@ -41,12 +41,12 @@ namespace LastMinuteGame.Core
 
 			View = Matrix.CreateLookAt(CameraPosition, CameraTarget, Vector3.Up);
 
-			// Both operands are int, so the ratio is a whole number before it becomes a float:
-			// 1280 by 720 gives 1. Halving both sides for split screen gives the same value.
-			float aspectRatio = width / height;
+			// The ratio is taken in floating point from the viewport's own size: 1280 by 720 gives
+			// 1.78, and each split-screen half of it, 640 by 720, gives 0.89.
+			float aspectRatio = (float)width / height;
 			if (PlayerIndex != null)
 			{
-				aspectRatio = width / 2 / (height / 2);
+				aspectRatio = (float)(width / 2) / height;
 				if(playerIndex.GetValueOrDefault() == Microsoft.Xna.Framework.PlayerIndex.One)
 				{
 					Viewport = new Viewport()
@@ -60,11 +60,11 @@ namespace LastMinuteGame.Core
 					};
 				}else
 				{
-					// The second viewport starts one pixel past the midpoint: for width 1280 it
-					// starts at X 641 and is 640 wide.
+					// The second viewport starts at the midpoint: for width 1280 it starts at X 640
+					// and is 640 wide.
 					Viewport = new Viewport()
 					{
-						X = width / 2 + 1,
+						X = width / 2,
 						Y = 0,
 						Width = width / 2,
 						Height = height,

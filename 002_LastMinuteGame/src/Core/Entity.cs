@@ -1,7 +1,7 @@
 /*
  * Base game object drawn in each player's view. It pairs a model with a Transform, caches the
  * world matrix, and can carry collision boxes, trigger volumes, an outline pass for selection, a
- * shadow-map pass and its own sound controller. The full constructor wires the Transform's
+ * shadow-map pass and its own sound controller. Setting Transform wires that Transform's
  * PropertyChanged event to mark the cached matrix dirty, so WorldMatrix rebuilds it only after a
  * change. TriggerCallers tracks which entities are inside this one's trigger: OnTrigger adds a
  * caller once, and Update removes any caller the physics check no longer reports. Destroy drops
@@ -62,7 +62,11 @@ namespace LastMinuteGame.Core
             get { return transform; }
             set
             {
+                if (transform != null)
+                    transform.PropertyChanged -= Transform_PropertyChanged;
                 transform = value;
+                if (transform != null)
+                    transform.PropertyChanged += Transform_PropertyChanged;
                 worldDirty = true;
             }
         }
@@ -84,18 +88,16 @@ namespace LastMinuteGame.Core
 
         /// <summary>
         /// Chains to the game-only constructor first, which sets IsVisible to false; this
-        /// constructor then makes the entity visible. Setting Transform marks the matrix dirty, so
-        /// the WorldMatrix call that follows computes world immediately.
+        /// constructor then makes the entity visible. Setting Transform marks the matrix dirty and
+        /// listens for its changes, so the WorldMatrix call that follows computes world
+        /// immediately.
         /// </summary>
         public Entity(LastMinuteGame game, Transform transform, Model model) : this(game)
         {
-            soundControler = new XACTSoundControler(game, game.SoundCooldown);
             this.model = model;
             IsVisible = true;
             Transform = transform;
-            Transform.PropertyChanged += Transform_PropertyChanged;
             world = WorldMatrix();
-            TriggerCallers = new List<Entity>();
             outline = new OutlineEffect(game.Effects.OutlineEffect);
         }
 
@@ -107,6 +109,8 @@ namespace LastMinuteGame.Core
         public Entity(LastMinuteGame game) : base(game)
         {
             LastMinuteGame = game;
+            soundControler = new XACTSoundControler(game, game.SoundCooldown);
+            TriggerCallers = new List<Entity>();
             IsActive = true;
             IsVisible = false;
         }
@@ -303,7 +307,7 @@ namespace LastMinuteGame.Core
         /// <summary>
         /// Unlike DrawModel, this checks only IsActive and not IsVisible, so a hidden but active
         /// entity is still drawn into the shadow map. Each part's effect is rebound to shadowMap
-        /// before the mesh is drawn.
+        /// before the mesh is drawn and given back afterwards, so DrawModel keeps its own effects.
         /// </summary>
         public virtual void DrawShadowMap(Matrix view, Matrix projection, Vector3 lightDir, Matrix lightViewProjection)
         {
@@ -314,6 +318,7 @@ namespace LastMinuteGame.Core
 
                 foreach (ModelMesh mesh in model.Meshes)
                 {
+                    Effect[] effects = mesh.MeshParts.Select(part => part.Effect).ToArray();
                     foreach (ModelMeshPart part in mesh.MeshParts)
                     {
                         part.Effect = shadowMap;
@@ -327,6 +332,8 @@ namespace LastMinuteGame.Core
                     }
 
                     mesh.Draw();
+                    for (int i = 0; i < effects.Length; i++)
+                        mesh.MeshParts[i].Effect = effects[i];
                 }
             }
         }

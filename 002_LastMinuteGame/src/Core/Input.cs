@@ -21,12 +21,14 @@ namespace LastMinuteGame.Core
 		KeyboardState previousKeyboardState;
 
 		/// <summary>
-		/// Seeded with default states for players One and Two, so lookups for them find a value
-		/// before the first Update.
+		/// Seeded with default states for all four players, so lookups for them find a value
+		/// before the first Update, and Update can move a pad connected in any slot.
 		/// </summary>
 		Dictionary<PlayerIndex, GamePadState> gamePadStates = new Dictionary<PlayerIndex, GamePadState>{
 			{ PlayerIndex.One, GamePadState.Default },
 			{ PlayerIndex.Two, GamePadState.Default },
+			{ PlayerIndex.Three, GamePadState.Default },
+			{ PlayerIndex.Four, GamePadState.Default },
 		};
 		/// <summary>
 		/// Filled by Update with each connected pad's state from the frame before.

@@ -29,9 +29,9 @@ namespace LastMinuteGame.Core
                 return dynamic;
             }
             // Moving the flag keeps the highlight on the same cell. Placing an item takes the flag
-            // from Static, or from Floor if there is no static piece, and clears it there.
-            // Removing an item hands its flag back down in the same order. Assigning null when no
-            // item is held changes only the field.
+            // from Static, or from Floor if there is no static piece or it is a Mirror, as in
+            // Selected, and clears it there. Removing an item hands its flag back down in the same
+            // order. Assigning null when no item is held changes only the field.
             protected set
             {
                 if (value == null)
@@ -39,7 +39,7 @@ namespace LastMinuteGame.Core
                     // if removing, transfer selected
                     if (dynamic != null)
                     {
-                        if (Static != null)
+                        if (Static != null && Static.Name != "Mirror")
                         {
                             Static.Selected = dynamic.Selected;
                         }
@@ -52,7 +52,7 @@ namespace LastMinuteGame.Core
                 else
                 {
                     // if adding, transfer selected
-                    if (Static != null)
+                    if (Static != null && Static.Name != "Mirror")
                     {
                         value.Selected = Static.Selected;
                         Static.Selected = false;
@@ -256,7 +256,7 @@ namespace LastMinuteGame.Core
         /// <summary>
         /// Places e only when CanSpawnDynamic holds, and the Dynamic setter then moves the
         /// selection flag onto it. If e is IUsable, its Use action becomes the cell's own, so
-        /// CanUse turns true.
+        /// CanUse turns true. Returns whether e was placed.
         /// </summary>
         public bool SpawnDynamic(Entity e)
         {
@@ -265,6 +265,7 @@ namespace LastMinuteGame.Core
             if (CanSpawnDynamic)
             {
                 Dynamic = e;
+                result = true;
 
                 if (e is IUsable usable)
                 {

@@ -50,7 +50,7 @@ namespace LastMinuteGame.Core
         {
             // Entity passes game.SoundCooldown to every controller it creates. Starting the timer
             // here therefore blocks those other controllers as well until the cooldown elapses.
-            if (SoundCooldown.CanUse)
+            if (audioOn && SoundCooldown.CanUse)
             {
                 SoundCooldown.StartTimer();
                 chosenCue.Play();

@@ -353,10 +353,9 @@ namespace LastMinuteGame.GUI
             // Draw the string
             for (var i = 0; i < playerText.Count; i++)
             {
-                // Each line is centred separately, using half the length of its measured size
-                // vector.
+                // Each line is centred separately, using half of its measured width.
                 var xOffset = viewPort.Width / 2 - Fonts["testFont"].MeasureString(
-                    playerText[i]).Length() / 2;
+                    playerText[i]).X / 2;
                 // The block's top is raised 25 pixels per line. Three lines at height 1080 and
                 // factor 0.8 start at y = 864 - 75 = 789.
                 var yOffset = viewPort.Height * TextHeightFactor - playerText.Count * 25;
@@ -384,7 +383,7 @@ namespace LastMinuteGame.GUI
 
             // Places the icon 16 pixels left of where the centred information text ends, so the
             // icon overlaps the end of that text.
-            float x = viewPort.Width / 2 + Fonts["testFont"].MeasureString(minigame.InformationNextButton).Length() / 2 - 16;
+            float x = viewPort.Width / 2 + Fonts["testFont"].MeasureString(minigame.InformationNextButton).X / 2 - 16;
             float y = viewPort.Height * TextHeightFactor - 60;
             Vector2 nextButtonPosition = new Vector2(x, y);
 
@@ -397,7 +396,7 @@ namespace LastMinuteGame.GUI
                 y -= 25;
                 nextButtonPosition = new Vector2(x, y);
 
-                float x2 = viewPort.Width / 2 + Fonts["testFont"].MeasureString(minigame.InformationExitButton).Length() / 2 - 16;
+                float x2 = viewPort.Width / 2 + Fonts["testFont"].MeasureString(minigame.InformationExitButton).X / 2 - 16;
                 float y2 = viewPort.Height * TextHeightFactor - 30;
                 exitButtonPosition = new Vector2(x2, y2);
             }
@@ -431,7 +430,6 @@ namespace LastMinuteGame.GUI
             
             // The texture is refilled with white so that each draw below takes exactly the tint
             // colour.
-            this.pixel = new Texture2D(base.Game.GraphicsDevice, 1, 1);
             this.pixel.SetData(new[] { Color.White });
 
             // Order matters because each rectangle paints over the last: the border is a rectangle

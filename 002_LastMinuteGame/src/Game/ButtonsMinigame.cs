@@ -233,13 +233,14 @@ namespace LastMinuteGame.Game
             timer = new Cooldown(currentButtonTime, false);
             // A timeout counts as a miss: the flash turns red and Score loses Score /
             // (apogeeOfLevel / 2). With a best level of 4 the score is halved. With the initial
-            // best level of 1 the divisor is 0.5, so a Score of 30 becomes 30 - 60 = -30.
+            // best level of 1 the divisor is 0.5, so a Score of 30 becomes 30 - 60 = -30. A
+            // negative Score loses nothing, so a timeout never raises it.
             timer.CooldownElapsed += (sender, args) =>
             {
                 LightsState = LightsStateEnum.ToRed;
                 XACTSoundControler.SoundBank.PlayCue("Minigame_fail");
                 WaitingForButton = false;
-                Score -= (int)(Score / (apogeeOfLevel / 2f));
+                Score -= (int)(Math.Max(Score, 0) / (apogeeOfLevel / 2f));
                 Level--;
             };
             timer.StartTimer();

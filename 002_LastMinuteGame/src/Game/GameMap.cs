@@ -190,13 +190,13 @@ namespace LastMinuteGame.Game
 
 				p = new Point(i + map.Width + 4, map.Height - 1);
 
-				Tiles[p].AddWall(new Transform(new Vector3((i + 14) * 10, 0, (-map.Height + 1) * 10))
+				Tiles[p].AddWall(new Transform(new Vector3((i + map.Width + 4) * 10, 0, (-map.Height + 1) * 10))
 					{ ScaleX = 1f, ScaleY = 1f, ScaleZ = 1f, Rotation = Quaternion.CreateFromYawPitchRoll(3 * MathHelper.PiOver2, 0, 0) }, wall2);
 
 			}
 
 			// Front-row walls are scaled to a fifth of their height. Column 8 and its counterpart
-			// at 23 - 8 = 15 are left open.
+			// at 2 * Width + 3 - 8 are left open; with Width 10 that is column 15.
 			for (var i = 0; i < map.Width; i++)
 			{
 				if (i != 8)
@@ -205,8 +205,8 @@ namespace LastMinuteGame.Game
 					Tiles[p].AddWall(new Transform(new Vector3(i * 10, 0, 0))
 					{ ScaleX = 1f, ScaleY = 0.2f, ScaleZ = 1f, Rotation = Quaternion.CreateFromYawPitchRoll(MathHelper.PiOver2, 0, 0) }, wall);
 
-					p = new Point(23-i, 0);
-					Tiles[p].AddWall(new Transform(new Vector3((23-i) * 10, 0, 0))
+					p = new Point(2 * map.Width + 3 - i, 0);
+					Tiles[p].AddWall(new Transform(new Vector3((2 * map.Width + 3 - i) * 10, 0, 0))
 					{ ScaleX = 1f, ScaleY = 0.2f, ScaleZ = 1f, Rotation = Quaternion.CreateFromYawPitchRoll(MathHelper.PiOver2, 0, 0) }, wall2);
 				}	
 			}
@@ -218,17 +218,16 @@ namespace LastMinuteGame.Game
 			Tiles[p].AddCorner(new Transform(new Vector3(0, 0, 0))
 			{ ScaleX = 1f, ScaleY = 1f, ScaleZ = 1f }, wall);
 
-			// These corners use fixed columns and world positions rather than values derived from
-			// Width.
-			p = new Point(9, 0);
-			Tiles[p].AddCorner(new Transform(new Vector3(90, 0, 0))
+			// Front corners at the last column of the first half and at both ends of the second.
+			p = new Point(map.Width - 1, 0);
+			Tiles[p].AddCorner(new Transform(new Vector3((map.Width - 1) * 10, 0, 0))
 			{ ScaleX = 1f, ScaleY = 1f, ScaleZ = 1f, Rotation = Quaternion.CreateFromYawPitchRoll(MathHelper.Pi, 0, 0) }, wall);
-			p = new Point(14, 0);
-			Tiles[p].AddCorner(new Transform(new Vector3(140, 0, 0))
+			p = new Point(map.Width + 4, 0);
+			Tiles[p].AddCorner(new Transform(new Vector3((map.Width + 4) * 10, 0, 0))
 			{ ScaleX = 1f, ScaleY = 1f, ScaleZ = 1f }, wall2);
 
-            p = new Point(23,0);
-		    Tiles[p].AddCorner(new Transform(new Vector3(230, 0, 0))
+            p = new Point(2 * map.Width + 3, 0);
+		    Tiles[p].AddCorner(new Transform(new Vector3((2 * map.Width + 3) * 10, 0, 0))
 		    { ScaleX = 1f, ScaleY = 1f, ScaleZ = 1f, Rotation = Quaternion.CreateFromYawPitchRoll(MathHelper.Pi, 0, 0) }, wall2);
 
             p = new Point(map.Width + 4, map.Height - 1);

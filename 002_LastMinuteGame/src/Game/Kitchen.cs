@@ -2,8 +2,8 @@
  * Cooking station usable by day by a player who stands in its trigger and has room for another
  * item. StartCooking creates a cooking ButtonsMinigame and listens for its end. A nonzero final
  * score becomes a Food worth that score. The food is added to the cooking player's table list and
- * item stack, counted in the turn's points, and announced once through CookingEnded. Leaving the
- * trigger ends a running minigame without producing food.
+ * item stack, counted in the turn's points, and announced once through CookingEnded. The cook
+ * leaving the trigger ends a running minigame without producing food.
  */
 using LastMinuteGame.Core;
 using LastMinuteGame.Physics;
@@ -59,7 +59,7 @@ namespace LastMinuteGame.Game
 
             if (IsActive)
             {
-                if (caller is Player player && Cooker != null)
+                if (caller is Player player && Cooker != null && Cooker.Player == player)
                 {
                     // Unsubscribing before EndMinigame means walking away produces no food, since
                     // EndMinigame raises GameEnded.
@@ -120,11 +120,13 @@ namespace LastMinuteGame.Game
 
         public void Use(Player p)
         {
-            // Cooking needs daytime, free item capacity and the player inside the trigger.
+            // Cooking needs daytime, free item capacity, the player inside the trigger and no
+            // other cooking running at this oven.
             if (LastMinuteGame.GameLogic.State == GameState.PlayingDay
                 && p.Items != null
                 && p.Items.Count < p.ItemsCapacity
-                && TriggerCallers.Contains(p))
+                && TriggerCallers.Contains(p)
+                && (Cooker == null || Cooker.State == MGState.Ended))
             {
                 StartCooking(p);
             }

@@ -419,10 +419,9 @@ namespace LastMinuteGame.Game
 
                         pausePlayerOne = false;
                         pausePlayerTwo = false;
+                        StateGame.Day(true, false);
                         State = GameState.PlayingDay;
                         previousState = GameState.PreGameScreen;
-
-                        StateGame.Day(true, false);
                     }
                     break;
                 case GameState.Paused:
@@ -481,11 +480,17 @@ namespace LastMinuteGame.Game
                     if (RoundTime.CanUse)
                         RoundTime.StartTimer();
 
+                    // Cues paused with the game still count as playing, so they are resumed
+                    // first.
+                    if (roundTheme.IsPaused)
+                        roundTheme.Resume();
                     if (!roundTheme.IsPlaying)
                         roundTheme.Play();
 
                     // Once TimerValue is 10 or less, the warning cue plays and is started again if
                     // it finishes before the phase ends.
+                    if (roundSound.IsPaused)
+                        roundSound.Resume();
                     if (RoundTime.TimerValue <= 10 && !roundSound.IsPlaying)
                         roundSound.Play();
                     break;
@@ -511,9 +516,13 @@ namespace LastMinuteGame.Game
                     if (RoundTime.CanUse)
                         RoundTime.StartTimer();
 
+                    if (roundTheme.IsPaused)
+                        roundTheme.Resume();
                     if (!roundTheme.IsPlaying)
                         roundTheme.Play();
 
+                    if (roundSound.IsPaused)
+                        roundSound.Resume();
                     if (RoundTime.TimerValue <= 10 && !roundSound.IsPlaying)
                         roundSound.Play();
                     break;

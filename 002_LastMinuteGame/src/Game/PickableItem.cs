@@ -62,7 +62,8 @@ namespace LastMinuteGame.Game
         public override void Update(GameTime gameTime)
         {
             base.Update(gameTime);
-            if (IsActive && Selected)
+            // Only Food builds an illumination, so other items keep their highlight colour.
+            if (IsActive && Selected && illumination != null)
             {
                 illumination.Update(gameTime);
                 SelectedColor = illumination.Color;

@@ -266,7 +266,8 @@ namespace LastMinuteGame.Game {
 
         /// <summary>
         /// Detaches all behaviours and empties the immunity, capacity and speed modifier
-        /// dictionaries; MovingItemsLockedModifiers ends empty in every path.
+        /// dictionaries; MovementLockedModifiers keeps only the pause lock, when PauseGuid names
+        /// one, and MovingItemsLockedModifiers ends empty in every path.
         /// </summary>
         public void ClearBehaviours(Guid? PauseGuid) //first parameter created for pause implementation only
         {
@@ -274,12 +275,12 @@ namespace LastMinuteGame.Game {
             ImmuneToTrapsModifiers.Clear();
             ItemsCapacityModifiers.Clear();
             MaxSpeedModifiers.Clear();
-            if (!PauseGuid.HasValue || !MovingItemsLockedModifiers.ContainsKey(PauseGuid.Value))
+            if (!PauseGuid.HasValue || !MovementLockedModifiers.ContainsKey(PauseGuid.Value))
                 MovementLockedModifiers.Clear();
             else {
-                var value = MovingItemsLockedModifiers[PauseGuid.Value];
-                MovingItemsLockedModifiers.Clear();
-                MovingItemsLockedModifiers[PauseGuid.Value] = value;
+                var value = MovementLockedModifiers[PauseGuid.Value];
+                MovementLockedModifiers.Clear();
+                MovementLockedModifiers[PauseGuid.Value] = value;
             }
             MovingItemsLockedModifiers.Clear();
         }
@@ -600,10 +601,10 @@ namespace LastMinuteGame.Game {
                     // P1.
                     float t = Vector3.Cross(Transform.Position - P1, rotationVector).Y / cross.Y;
                     float u = Vector3.Cross(Transform.Position - P1, v).Y / cross.Y;
-                    // The edge must lie within 20 units ahead: a crossing 8 units away gives u =
-                    // 0.4 and selects the tile, while one 25 units away gives u = 1.25 and does
-                    // not.
-                    if (t > 0 && u >= 0f && u <= 1f) {
+                    // The crossing must fall on the edge itself, 0 < t <= 1, and lie within 20
+                    // units ahead: a crossing 8 units away gives u = 0.4 and selects the tile,
+                    // while one 25 units away gives u = 1.25 and does not.
+                    if (t > 0 && t <= 1f && u >= 0f && u <= 1f) {
                         SelectedTile = CurrentTile.North;
                         SelectedTile.Selected = true;
                         return;
@@ -616,7 +617,7 @@ namespace LastMinuteGame.Game {
                     Vector3 cross = Vector3.Cross(v, rotationVector);
                     float t = Vector3.Cross(Transform.Position - P1, rotationVector).Y / cross.Y;
                     float u = Vector3.Cross(Transform.Position - P1, v).Y / cross.Y;
-                    if (t > 0 && u >= 0f && u <= 1f) {
+                    if (t > 0 && t <= 1f && u >= 0f && u <= 1f) {
                         SelectedTile = CurrentTile.East;
                         SelectedTile.Selected = true;
                         return;
@@ -629,7 +630,7 @@ namespace LastMinuteGame.Game {
                     Vector3 cross = Vector3.Cross(v, rotationVector);
                     float t = Vector3.Cross(Transform.Position - P1, rotationVector).Y / cross.Y;
                     float u = Vector3.Cross(Transform.Position - P1, v).Y / cross.Y;
-                    if (t > 0 && u >= 0f && u <= 1f) {
+                    if (t > 0 && t <= 1f && u >= 0f && u <= 1f) {
                         SelectedTile = CurrentTile.South;
                         SelectedTile.Selected = true;
                         return;
@@ -642,7 +643,7 @@ namespace LastMinuteGame.Game {
                     Vector3 cross = Vector3.Cross(v, rotationVector);
                     float t = Vector3.Cross(Transform.Position - P1, rotationVector).Y / cross.Y;
                     float u = Vector3.Cross(Transform.Position - P1, v).Y / cross.Y;
-                    if (t > 0 && u >= 0f && u <= 1f) {
+                    if (t > 0 && t <= 1f && u >= 0f && u <= 1f) {
                         SelectedTile = CurrentTile.West;
                         SelectedTile.Selected = true;
                         return;
@@ -737,46 +738,46 @@ namespace LastMinuteGame.Game {
                     if (emptyTablesTiles.Count < Items.Count) {
                         // Tiles further out are reached through chains of neighbours such as
                         // North.North.
-                        if (checkTable(CurrentTile.North.North))
+                        if (checkTable(CurrentTile.North?.North))
                             emptyTablesTiles.Add(CurrentTile.North.North);
-                        if (checkTable(CurrentTile.NorthEast.North))
+                        if (checkTable(CurrentTile.NorthEast?.North))
                             emptyTablesTiles.Add(CurrentTile.NorthEast.North);
-                        if (checkTable(CurrentTile.NorthEast.NorthEast))
+                        if (checkTable(CurrentTile.NorthEast?.NorthEast))
                             emptyTablesTiles.Add(CurrentTile.NorthEast.NorthEast);
-                        if (checkTable(CurrentTile.NorthEast.East))
+                        if (checkTable(CurrentTile.NorthEast?.East))
                             emptyTablesTiles.Add(CurrentTile.NorthEast.East);
 
                         // lvl 3
                         if (emptyTablesTiles.Count < Items.Count) {
-                            if (checkTable(CurrentTile.East.East))
+                            if (checkTable(CurrentTile.East?.East))
                                 emptyTablesTiles.Add(CurrentTile.East.East);
-                            if (checkTable(CurrentTile.SouthEast.East))
+                            if (checkTable(CurrentTile.SouthEast?.East))
                                 emptyTablesTiles.Add(CurrentTile.SouthEast.East);
-                            if (checkTable(CurrentTile.SouthEast.SouthEast))
+                            if (checkTable(CurrentTile.SouthEast?.SouthEast))
                                 emptyTablesTiles.Add(CurrentTile.SouthEast.SouthEast);
-                            if (checkTable(CurrentTile.SouthEast.South))
+                            if (checkTable(CurrentTile.SouthEast?.South))
                                 emptyTablesTiles.Add(CurrentTile.SouthEast.South);
 
                             //lvl 4
                             if (emptyTablesTiles.Count < Items.Count) {
-                                if (checkTable(CurrentTile.South.South))
+                                if (checkTable(CurrentTile.South?.South))
                                     emptyTablesTiles.Add(CurrentTile.South.South);
-                                if (checkTable(CurrentTile.SouthWest.South))
+                                if (checkTable(CurrentTile.SouthWest?.South))
                                     emptyTablesTiles.Add(CurrentTile.SouthWest.South);
-                                if (checkTable(CurrentTile.SouthWest.SouthWest))
+                                if (checkTable(CurrentTile.SouthWest?.SouthWest))
                                     emptyTablesTiles.Add(CurrentTile.SouthWest.SouthWest);
-                                if (checkTable(CurrentTile.SouthWest.West))
+                                if (checkTable(CurrentTile.SouthWest?.West))
                                     emptyTablesTiles.Add(CurrentTile.SouthWest.West);
 
                                 //lvl 5
                                 if (emptyTablesTiles.Count < Items.Count) {
-                                    if (checkTable(CurrentTile.West.West))
+                                    if (checkTable(CurrentTile.West?.West))
                                         emptyTablesTiles.Add(CurrentTile.West.West);
-                                    if (checkTable(CurrentTile.NorthWest.West))
+                                    if (checkTable(CurrentTile.NorthWest?.West))
                                         emptyTablesTiles.Add(CurrentTile.NorthWest.West);
-                                    if (checkTable(CurrentTile.NorthWest.NorthWest))
+                                    if (checkTable(CurrentTile.NorthWest?.NorthWest))
                                         emptyTablesTiles.Add(CurrentTile.NorthWest.NorthWest);
-                                    if (checkTable(CurrentTile.NorthWest.North))
+                                    if (checkTable(CurrentTile.NorthWest?.North))
                                         emptyTablesTiles.Add(CurrentTile.NorthWest.North);
 
                                     // last resort - remove food from tables

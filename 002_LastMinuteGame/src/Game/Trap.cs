@@ -274,8 +274,9 @@ namespace LastMinuteGame.Game
 		/// <param name="p">Gracz rozbrajający</param>
 		public void Use(Player p)
         {
-            // Works only at night, and not while this player is already defusing.
-            if (p.CurrentState != Player.State.Defusing && LastMinuteGame.GameLogic.State == GameState.PlayingNight)
+            // Works only at night, not while this player is already defusing, and not while anyone
+            // is defusing this trap.
+            if (p.CurrentState != Player.State.Defusing && DefuseKit == null && LastMinuteGame.GameLogic.State == GameState.PlayingNight)
             {
                 DefuseKit = new ButtonsMinigame(LastMinuteGame, p, null, string.Empty, string.Empty, null, null, DifficultyFactor, 5000, 300,
                     false);

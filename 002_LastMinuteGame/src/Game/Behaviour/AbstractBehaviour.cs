@@ -94,7 +94,7 @@ namespace LastMinuteGame.Game.Behaviour
 		}
 
         /// <summary>
-        /// Zaczyna efekt na graczu, jeżeli nie jest on odporny - zapisuje zachowanie w jego słowniku i uruchamia odliczanie
+        /// Starts the effect on the player: files the behaviour in his dictionary unless he is immune, and starts the countdown either way
         /// </summary>
         /// <param name="player"></param>
 		public virtual void StartEffect(Player player)
@@ -104,9 +104,11 @@ namespace LastMinuteGame.Game.Behaviour
                 // The indexer overwrites any entry of the same type, so a player holds at most one
                 // behaviour per type.
                 player.Behaviours[GetType().Name] = this;
-				BehaviourCooldown.Data = player;
-				BehaviourCooldown.StartTimer();
             }
+            // The timer runs for an immune player too, so that EndEffect undoes whatever the
+            // subclass applied.
+			BehaviourCooldown.Data = player;
+			BehaviourCooldown.StartTimer();
 		}
 
 		/// <summary>
@@ -114,7 +116,9 @@ namespace LastMinuteGame.Game.Behaviour
 		/// </summary>
 		public virtual void EndEffect(Player player)
         {
-            player.Behaviours.Remove(GetType().Name);
+            // Only this instance's own entry is removed, not a newer one of the same type.
+            if (player.Behaviours.TryGetValue(GetType().Name, out var current) && current == this)
+                player.Behaviours.Remove(GetType().Name);
 
 			Destroy();
 		}
