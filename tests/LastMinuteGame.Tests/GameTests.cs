@@ -9,12 +9,16 @@ using LastMinuteGame.Core.Animation;
 using LastMinuteGame.Game;
 using LastMinuteGame.Game.Behaviour;
 using LastMinuteGame.Physics;
+using MapPipeline;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
 namespace LastMinuteGame.Tests
 {
+    /// <summary>An item that is not Food.</summary>
+    class Crumb : ItemData { }
+
     [Collection("game")]
     public class GameTests
     {
@@ -47,6 +51,20 @@ namespace LastMinuteGame.Tests
             });
         }
 
+        [Fact]
+        public void AWiderMapPutsEveryWallAndCornerOnItsOwnTile()
+        {
+            fixture.Run(() => {
+                var model = Game.Map.Tiles[new Point(0, 0)].Floor.Model;
+                var map = new GameMap(Game, new MapData { Width = 12, Height = 8, Tables = new[] { Tuple.Create(2, 5) } },
+                    model, model, model, model, model, model);
+                foreach (var tile in map.Tiles.Values)
+                    foreach (var piece in new[] { tile.Wall, tile.Corner }.Where(e => e != null))
+                        Assert.Equal(tile.Position, piece.Transform.Position.ToTile());
+                Assert.All(new[] { 11, 16, 27 }, x => Assert.NotNull(map.Tiles[new Point(x, 0)].Corner));
+            });
+        }
+
         static float AverageLuminance(GraphicsDevice device)
         {
             var pixels = new Color[device.PresentationParameters.BackBufferWidth * device.PresentationParameters.BackBufferHeight];
@@ -71,6 +89,7 @@ namespace LastMinuteGame.Tests
                 Game.DrawFrame();
                 float night = AverageLuminance(Game.GraphicsDevice);
 
+                Assert.All(Game.Cameras, c => Assert.Equal(c.Viewport.AspectRatio, c.Projection.M22 / c.Projection.M11, 3));
                 Assert.True(day > 20, $"day frame is dark: {day}");
                 Assert.True(night < day, $"night {night} is not darker than day {day}");
             });
@@ -123,6 +142,33 @@ namespace LastMinuteGame.Tests
         }
 
         [Fact]
+        public void TheFacedNeighbourIsSelectedAndATileHandsItsHighlightToItsItemAndBack()
+        {
+            fixture.Run(() => {
+                // Facing 60 degrees east of north, the ray leaves the tile through its east edge
+                // and crosses the north edge's line only beyond that edge.
+                var player = Game.Players[0];
+                Teleport(player, new Point(4, 3));
+                player.Transform.Rotation = Quaternion.CreateFromYawPitchRoll(MathHelper.Pi * 2 / 3, 0, 0);
+                player.Move(Vector3.Zero);
+                Assert.Same(Game.Map.Tiles[new Point(5, 3)], player.SelectedTile);
+                player.SelectedTile.Selected = false;
+
+                var mirror = Game.Map.Tiles[new Point(1, 7)];
+                mirror.Selected = true;
+                var item = new PickableItem(Game, new Transform(mirror.DynamicOrigin), Game.TriggerModel, new Crumb());
+                Assert.True(mirror.SpawnDynamic(item));
+                Assert.True(item.Selected);
+                Assert.False(mirror.Floor.Selected);
+                item.Update(TestGame.Elapsed(0.016));
+                mirror.DestroyDynamic();
+                Assert.True(mirror.Floor.Selected);
+                Assert.False(mirror.Static.Selected);
+                mirror.Selected = false;
+            });
+        }
+
+        [Fact]
         public void StandingBeforeTheOvenEntersItsTriggerAndLeavingExitsIt()
         {
             fixture.Run(() => {
@@ -156,7 +202,9 @@ namespace LastMinuteGame.Tests
                 trap.Use(player);
                 trap.Update(TestGame.Elapsed(0.016));
                 Assert.Contains(player, trap.SpecialTriggerCallers);
-                Assert.NotNull(trap.DefuseKit);
+                var kit = Assert.IsType<ButtonsMinigame>(trap.DefuseKit);
+                trap.Use(Game.Players[1]);
+                Assert.Same(kit, trap.DefuseKit);
 
                 Teleport(player, new Point(5, 1));
                 trap.Update(TestGame.Elapsed(0.016));

@@ -13,6 +13,7 @@ using LastMinuteGame.Game.Behaviour;
 using LastMinuteGame.Physics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -219,6 +220,21 @@ namespace LastMinuteGame.Tests
                 }
                 Assert.True(scores[0] > 0 && scores[1] > scores[0] && scores[2] < scores[1] && scores[3] > 0, string.Join(",", scores));
 
+                // A rival at the same oven neither takes it over nor, leaving, ends the cooking.
+                var (rival, oven) = (Game.Players[1], (Kitchen)Game.Map.Tiles[new Point(3, 7)].Dynamic);
+                GameTests.Teleport(rival, new Point(3, 6));
+                rival.Move(Vector3.Zero);
+                oven.Use(rival);
+                Assert.Same(cooking, Assert.Single(Game.Minigames));
+                GameTests.Teleport(rival, new Point(15, 0));
+                Game.Step();
+                Assert.Equal(MGState.Running, cooking.State);
+
+                Game.DrawFrame();
+                var pixel = Field<Texture2D>(Game.UiManager, "pixel");
+                Game.DrawFrame();
+                Assert.Same(pixel, Field<Texture2D>(Game.UiManager, "pixel"));
+
                 Game.Tap(Frame, Keys.C);
                 Assert.Empty(Game.Minigames);
                 var food = Assert.IsType<Food>(Assert.Single(player.Items));
@@ -226,6 +242,19 @@ namespace LastMinuteGame.Tests
                 Assert.Contains(food, Logic.StateGame.FoodOnTablesPl1);
                 Assert.Equal(food.Value, player.PointsCollectedThisTurn);
                 Assert.Equal(Player.State.Idle, player.CurrentState);
+                player.Items.Clear();
+
+                // A hit, then two timeouts: the second must not raise the negative score.
+                Game.Tap(Frame, Keys.C);
+                cooking = Assert.Single(Game.Minigames);
+                Game.Step();
+                Game.Tap(Frame, keys[cooking.CurrentButtonToPress]);
+                Game.Step();
+                Game.Step(4.8);
+                Assert.Equal(-10, cooking.Score);
+                Game.Step(5.1);
+                Assert.Equal(-10, cooking.Score);
+                Game.Tap(Frame, Keys.C);
                 player.Items.Clear();
             });
         }
@@ -243,8 +272,11 @@ namespace LastMinuteGame.Tests
                 var trap = Assert.IsType<Trap>(Game.Map.Tiles[new Point(15, 1)].Dynamic);
                 Assert.IsType<StunBehaviour>(trap.Behaviour);
 
+                // Food still carried at the kitchen door, on the map's front row, when the day ends.
+                thief.Items.Push(new Food(5));
                 Game.Step(Logic.RoundTimer + 1);
                 Assert.Equal(GameState.PlayingNight, Logic.State);
+                Assert.Empty(thief.Items);
                 Assert.Equal(new Vector3(150, 0, 0), thief.Transform.Position);
                 for (int i = 0; i < 60 && thief.CurrentState != Player.State.Stunned; i++)
                     Game.Hold(1 / 30.0, 1, Keys.W);
@@ -279,6 +311,24 @@ namespace LastMinuteGame.Tests
         }
 
         [Fact]
+        public void ABonusWearsOffAfterItsDurationAlsoForAPlayerImmuneToTraps()
+        {
+            fixture.Run(() => {
+                StartDay();
+                var player = Game.Players[0];
+                player.ImmuneToTrapsModifiers.Add(Guid.NewGuid(), true);
+                Game.Step();
+                var speed = new MaxSpeedBehaviour(Game, 2, 1.5f);
+                new Bonus(speed, Game.TriggerModel, new Transform(player.Transform.Position), Game).OnTrigger(player);
+                Assert.Single(player.MaxSpeedModifiers);
+                Game.Step(2.1);
+                Assert.Empty(player.MaxSpeedModifiers);
+                Assert.DoesNotContain(speed, Game.Behaviours);
+                player.ImmuneToTrapsModifiers.Clear();
+            });
+        }
+
+        [Fact]
         public void BothVotesPauseAndResumeAndBothExitVotesLeaveToTheMenu()
         {
             fixture.Run(() => {
@@ -286,10 +336,16 @@ namespace LastMinuteGame.Tests
                 var player = Game.Players[0];
                 Game.Tap(Frame, Keys.R);
                 Assert.Equal(GameState.PlayingDay, Logic.State);
+                // Stopped, the theme starts again on the pausing frame and is playing when paused.
+                var theme = Field<Cue>(Logic, "roundTheme");
+                theme.Stop(AudioStopOptions.Immediate);
                 Game.Tap(Frame, Keys.P);
                 Assert.Equal(GameState.Paused, Logic.State);
+                Assert.True(theme.IsPaused);
 
+                // Clearing behaviours, as leaving to the menu does, keeps the pause lock.
                 var (time, position) = (Logic.RoundTime.TimerValue, player.Transform.Position);
+                Logic.StateGame.NullifyBehaviors();
                 Game.Hold(Frame, 10, Keys.W);
                 Game.Step(1);
                 Assert.Equal(time, Logic.RoundTime.TimerValue);
@@ -298,6 +354,7 @@ namespace LastMinuteGame.Tests
                 Game.Tap(Frame, Keys.R);
                 Game.Tap(Frame, Keys.P);
                 Assert.Equal(GameState.PlayingDay, Logic.State);
+                Assert.False(theme.IsPaused);
                 Game.Hold(Frame, 10, Keys.W);
                 Assert.True(Logic.RoundTime.TimerValue < time);
                 Assert.NotEqual(position, player.Transform.Position);

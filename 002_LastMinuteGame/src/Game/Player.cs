@@ -612,8 +612,8 @@ namespace LastMinuteGame.Game {
                 }
 
                 if (CurrentTile.East != null && CurrentTile.East.CanSelect) {
-                    Vector3 P1 = CurrentTile.East.Position.ToWorld() + new Vector3(5f, 0f, 5f);
-                    Vector3 v = CurrentTile.East.Position.ToWorld() + new Vector3(5f, 0f, -5f) - P1;
+                    Vector3 P1 = CurrentTile.East.Position.ToWorld() + new Vector3(-5f, 0f, 5f);
+                    Vector3 v = CurrentTile.East.Position.ToWorld() + new Vector3(-5f, 0f, -5f) - P1;
                     Vector3 cross = Vector3.Cross(v, rotationVector);
                     float t = Vector3.Cross(Transform.Position - P1, rotationVector).Y / cross.Y;
                     float u = Vector3.Cross(Transform.Position - P1, v).Y / cross.Y;
@@ -638,8 +638,8 @@ namespace LastMinuteGame.Game {
                 }
 
                 if (CurrentTile.West != null && CurrentTile.West.CanSelect) {
-                    Vector3 P1 = CurrentTile.West.Position.ToWorld() + new Vector3(-5f, 0f, -5f);
-                    Vector3 v = CurrentTile.West.Position.ToWorld() + new Vector3(-5f, 0f, 5f) - P1;
+                    Vector3 P1 = CurrentTile.West.Position.ToWorld() + new Vector3(5f, 0f, -5f);
+                    Vector3 v = CurrentTile.West.Position.ToWorld() + new Vector3(5f, 0f, 5f) - P1;
                     Vector3 cross = Vector3.Cross(v, rotationVector);
                     float t = Vector3.Cross(Transform.Position - P1, rotationVector).Y / cross.Y;
                     float u = Vector3.Cross(Transform.Position - P1, v).Y / cross.Y;
