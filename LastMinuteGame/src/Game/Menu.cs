@@ -1,11 +1,11 @@
 /*
  * Handles input for the main menu and the settings screen while Logic is in the Menu state.
- * MenuInterface reads both players' sticks each frame and acts only when the Ch_s cooldown allows,
- * dispatching to MenuScreen or SettingsScreen by the settingsMenu flag. Every cursor move or value
- * change restarts Ch_s, so a held stick steps once per delay instead of every frame. Choices write
- * straight into the shared Logic: starting a game sets its State, and the settings screen edits
- * RoundTimer, RoundLimit and TrapsAreActiveImmediatly, then stores them with the controller type
- * through Settings.
+ * MenuInterface reads both players' sticks each frame and acts only when the inputDelay cooldown
+ * allows, dispatching to MenuScreen or SettingsScreen by the settingsMenu flag. Every cursor move or
+ * value change restarts inputDelay, so a held stick steps once per delay instead of every frame.
+ * Choices write straight into the shared Logic: starting a game sets its State, and the settings
+ * screen edits RoundTimer, RoundLimit and TrapsAreActiveImmediatly, then stores them with the
+ * controller type through Settings.
  */
 using LastMinuteGame.Core;
 using Microsoft.Xna.Framework;
@@ -25,13 +25,13 @@ namespace LastMinuteGame.Game
         /// <summary>
         /// Input delay, built with 0.3. Input is ignored until it reports CanUse.
         /// </summary>
-        private Cooldown Ch_s;
+        private Cooldown inputDelay;
         public Menu(Logic game_logic, LastMinuteGame game)
         {
             settingsMenu = false;
             this.Game = game;
             gameLogic = game_logic;
-            Ch_s = new Cooldown(0.3f, false);
+            inputDelay = new Cooldown(0.3f, false);
         }
 
         private bool settingsMenu;
@@ -62,11 +62,11 @@ namespace LastMinuteGame.Game
             vertical2 = this.Game.Input.GetAxis(PlayerIndex.Two, "InvertedVertical");
             horizontal2 = this.Game.Input.GetAxis(PlayerIndex.Two, "Horizontal");
 
-            // Ch_s is updated here rather than in Logic.Update, so the delay only runs while the
-            // menu is shown.
-            Ch_s.Update(gameTime, false);
+            // inputDelay is updated here rather than in Logic.Update, so the delay only runs while
+            // the menu is shown.
+            inputDelay.Update(gameTime, false);
 
-            if (Ch_s.CanUse)
+            if (inputDelay.CanUse)
             {
                 if (settingsMenu == false)
                     MenuScreen();
@@ -91,17 +91,17 @@ namespace LastMinuteGame.Game
                     if (vertical1 < 0 || vertical2 < 0)
                     {
                         chosenOption = 2;
-                        Ch_s.ResetTimer();
-                        if (Ch_s.CanUse)
-                            Ch_s.StartTimer();
+                        inputDelay.ResetTimer();
+                        if (inputDelay.CanUse)
+                            inputDelay.StartTimer();
 
                     }
                     else if ((vertical1 > 0 || vertical2 > 0))
                     {
                         chosenOption = 1;
-                        Ch_s.ResetTimer();
-                        if (Ch_s.CanUse)
-                            Ch_s.StartTimer();
+                        inputDelay.ResetTimer();
+                        if (inputDelay.CanUse)
+                            inputDelay.StartTimer();
                     }
                     // StateGame.Start runs before State becomes IntroScreen; Logic.Update then
                     // waits there for a continue press.
@@ -115,17 +115,17 @@ namespace LastMinuteGame.Game
                     if (vertical1 < 0 || vertical2 < 0)
                     {
                         chosenOption = 0;
-                        Ch_s.ResetTimer();
-                        if (Ch_s.CanUse)
-                            Ch_s.StartTimer();
+                        inputDelay.ResetTimer();
+                        if (inputDelay.CanUse)
+                            inputDelay.StartTimer();
                     }
 
                     else if (vertical1 > 0 || vertical2 > 0)
                     {
                         chosenOption = 2;
-                        Ch_s.ResetTimer();
-                        if (Ch_s.CanUse)
-                            Ch_s.StartTimer();
+                        inputDelay.ResetTimer();
+                        if (inputDelay.CanUse)
+                            inputDelay.StartTimer();
                     }
 
                     if (this.Game.Input.GetButtonPressedOnce(PlayerIndex.One, "MenuChoose") || this.Game.Input.GetButtonPressedOnce(PlayerIndex.Two, "MenuChoose"))
@@ -140,17 +140,17 @@ namespace LastMinuteGame.Game
                     if (vertical1 < 0 || vertical2 < 0)
                     {
                         chosenOption = 1;
-                        Ch_s.ResetTimer();
-                        if (Ch_s.CanUse)
-                            Ch_s.StartTimer();
+                        inputDelay.ResetTimer();
+                        if (inputDelay.CanUse)
+                            inputDelay.StartTimer();
                     }
 
                     else if (vertical1 > 0 || vertical2 > 0)
                     {
                         chosenOption = 0;
-                        Ch_s.ResetTimer();
-                        if (Ch_s.CanUse)
-                            Ch_s.StartTimer();
+                        inputDelay.ResetTimer();
+                        if (inputDelay.CanUse)
+                            inputDelay.StartTimer();
                     }
 
                     if (this.Game.Input.GetButtonPressedOnce(PlayerIndex.One, "MenuChoose") || this.Game.Input.GetButtonPressedOnce(PlayerIndex.Two, "MenuChoose"))
@@ -176,16 +176,16 @@ namespace LastMinuteGame.Game
                     if (vertical1 < 0 || vertical2 < 0)
                     {
                         chosenOption = 4;
-                        Ch_s.ResetTimer();
-                        if (Ch_s.CanUse)
-                            Ch_s.StartTimer();
+                        inputDelay.ResetTimer();
+                        if (inputDelay.CanUse)
+                            inputDelay.StartTimer();
                     }
                     else if ((vertical1 > 0 || vertical2 > 0))
                     {
                         chosenOption = 1;
-                        Ch_s.ResetTimer();
-                        if (Ch_s.CanUse)
-                            Ch_s.StartTimer();
+                        inputDelay.ResetTimer();
+                        if (inputDelay.CanUse)
+                            inputDelay.StartTimer();
                     }
                     // RoundTimer steps by 5 up to 120, and a decrease needs a value above 30.
                     // Example: at 35 a left push gives 30, and further left pushes do nothing.
@@ -193,49 +193,49 @@ namespace LastMinuteGame.Game
                     if ((horizontal1 < 0 || horizontal2 < 0) && gameLogic.RoundTimer > 30)
                     {
                         gameLogic.RoundTimer -= 5;
-                        Ch_s.SetTime(.1f);
-                        if (Ch_s.CanUse)
-                            Ch_s.StartTimer();
+                        inputDelay.SetTime(.1f);
+                        if (inputDelay.CanUse)
+                            inputDelay.StartTimer();
                     }
                     else if ((horizontal1 > 0 || horizontal2 > 0) && gameLogic.RoundTimer < 120)
                     {
                         gameLogic.RoundTimer += 5;
-                        Ch_s.SetTime(.1f);
-                        if (Ch_s.CanUse)
-                            Ch_s.StartTimer();
+                        inputDelay.SetTime(.1f);
+                        if (inputDelay.CanUse)
+                            inputDelay.StartTimer();
                     }
                     break;
                 case 1:
                     if (vertical1 < 0 || vertical2 < 0)
                     {
                         chosenOption = 0;
-                        Ch_s.ResetTimer();
-                        if (Ch_s.CanUse)
-                            Ch_s.StartTimer();
+                        inputDelay.ResetTimer();
+                        if (inputDelay.CanUse)
+                            inputDelay.StartTimer();
                     }
 
                     else if (vertical1 > 0 || vertical2 > 0)
                     {
                         chosenOption = 2;
-                        Ch_s.ResetTimer();
-                        if (Ch_s.CanUse)
-                            Ch_s.StartTimer();
+                        inputDelay.ResetTimer();
+                        if (inputDelay.CanUse)
+                            inputDelay.StartTimer();
                     }
                     // RoundLimit steps by 1 and is kept between 2 and 10 the same way. Logic's
                     // round summary compares RoundCount against it to decide when the game ends.
                     if ((horizontal1 < 0 || horizontal2 < 0) && gameLogic.RoundLimit > 2)
                     {
                         gameLogic.RoundLimit -= 1;
-                        Ch_s.SetTime(.1f);
-                        if (Ch_s.CanUse)
-                            Ch_s.StartTimer();
+                        inputDelay.SetTime(.1f);
+                        if (inputDelay.CanUse)
+                            inputDelay.StartTimer();
                     }
                     else if ((horizontal1 > 0 || horizontal2 > 0) && gameLogic.RoundLimit < 10)
                     {
                         gameLogic.RoundLimit += 1;
-                        Ch_s.SetTime(.1f);
-                        if (Ch_s.CanUse)
-                            Ch_s.StartTimer();
+                        inputDelay.SetTime(.1f);
+                        if (inputDelay.CanUse)
+                            inputDelay.StartTimer();
                     }
 
 
@@ -244,17 +244,17 @@ namespace LastMinuteGame.Game
                     if (vertical1 < 0 || vertical2 < 0)
                     {
                         chosenOption = 1;
-                        Ch_s.ResetTimer();
-                        if (Ch_s.CanUse)
-                            Ch_s.StartTimer();
+                        inputDelay.ResetTimer();
+                        if (inputDelay.CanUse)
+                            inputDelay.StartTimer();
                     }
 
                     else if (vertical1 > 0 || vertical2 > 0)
                     {
                         chosenOption = 3;
-                        Ch_s.ResetTimer();
-                        if (Ch_s.CanUse)
-                            Ch_s.StartTimer();
+                        inputDelay.ResetTimer();
+                        if (inputDelay.CanUse)
+                            inputDelay.StartTimer();
                     }
 
                     // Toggled by a single press of the Paused button, not MenuChoose.
@@ -267,21 +267,21 @@ namespace LastMinuteGame.Game
                     if (vertical1 < 0 || vertical2 < 0)
                     {
                         chosenOption = 2;
-                        Ch_s.ResetTimer();
-                        if (Ch_s.CanUse)
-                            Ch_s.StartTimer();
+                        inputDelay.ResetTimer();
+                        if (inputDelay.CanUse)
+                            inputDelay.StartTimer();
                     }
 
                     else if (vertical1 > 0 || vertical2 > 0)
                     {
                         chosenOption = 4;
-                        Ch_s.ResetTimer();
-                        if (Ch_s.CanUse)
-                            Ch_s.StartTimer();
+                        inputDelay.ResetTimer();
+                        if (inputDelay.CanUse)
+                            inputDelay.StartTimer();
                     }
                     // Uses GetButton, not a single-press check, so a held button switches between
-                    // XboxOne and Ps4 again each time Ch_s allows input. The cursor stays on row
-                    // 3.
+                    // XboxOne and Ps4 again each time inputDelay allows input. The cursor stays on
+                    // row 3.
                     if (this.Game.Input.GetButton(PlayerIndex.One, "MenuChoose") || this.Game.Input.GetButton(PlayerIndex.Two, "MenuChoose"))
                     {
                         if (Controller.ControllerType == ControllerType.XboxOne)
@@ -289,26 +289,26 @@ namespace LastMinuteGame.Game
                         else
                             Controller.ControllerType = ControllerType.XboxOne;
                         chosenOption = 3;
-                        Ch_s.ResetTimer();
-                        if (Ch_s.CanUse)
-                            Ch_s.StartTimer();
+                        inputDelay.ResetTimer();
+                        if (inputDelay.CanUse)
+                            inputDelay.StartTimer();
                     }
                     break;
                 case 4:
                     if (vertical1 < 0 || vertical2 < 0)
                     {
                         chosenOption = 3;
-                        Ch_s.ResetTimer();
-                        if (Ch_s.CanUse)
-                            Ch_s.StartTimer();
+                        inputDelay.ResetTimer();
+                        if (inputDelay.CanUse)
+                            inputDelay.StartTimer();
                     }
 
                     else if (vertical1 > 0 || vertical2 > 0)
                     {
                         chosenOption = 0;
-                        Ch_s.ResetTimer();
-                        if (Ch_s.CanUse)
-                            Ch_s.StartTimer();
+                        inputDelay.ResetTimer();
+                        if (inputDelay.CanUse)
+                            inputDelay.StartTimer();
                     }
                     // Stores all four settings, reloads images for the chosen controller type and
                     // returns to the main menu with the cursor on Settings (1). Logic already uses
@@ -322,9 +322,9 @@ namespace LastMinuteGame.Game
                         Game.InitializeImages(Controller.ControllerType);
                         settingsMenu = false;
                         chosenOption = 1;
-                        Ch_s.ResetTimer();
-                        if (Ch_s.CanUse)
-                            Ch_s.StartTimer();
+                        inputDelay.ResetTimer();
+                        if (inputDelay.CanUse)
+                            inputDelay.StartTimer();
                     }
                     break;
             }
