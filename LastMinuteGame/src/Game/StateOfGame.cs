@@ -33,7 +33,7 @@ namespace LastMinuteGame.Game
 		/// <summary>
 		/// Zegar bieżącej fazy gry
 		/// </summary>
-		Cooldown tim;
+		Cooldown timer;
 		/// <summary>
 		/// Pozycja startowa gracza w fazie dnia pierwszego
 		/// </summary>
@@ -135,7 +135,7 @@ namespace LastMinuteGame.Game
 
         public void AssignTimer(Cooldown assigned_timer)
         {
-            tim = assigned_timer;
+            timer = assigned_timer;
         }
 
 		#endregion
@@ -204,10 +204,10 @@ namespace LastMinuteGame.Game
 			pl1.MovementLockedModifiers.Add((Guid)PauseGuid, true);
 			pl2.MovementLockedModifiers.Add((Guid)PauseGuid, true);
 
-			// Pause accepts a missing timer, but Day and Night with unpause read tim without this
+			// Pause accepts a missing timer, but Day and Night with unpause read timer without this
 			// check, so a timer must be assigned before unpausing.
-			if(tim != null)
-				tim.StopTimer();
+			if(timer != null)
+				timer.StopTimer();
 		}
 
 		/// <summary>
@@ -221,8 +221,8 @@ namespace LastMinuteGame.Game
 			{
 				// A timer at zero stays stopped, so unpausing after the phase has run out does not
 				// restart it.
-				if (tim.TimerValue > 0)
-					tim.StartTimer();
+				if (timer.TimerValue > 0)
+					timer.StartTimer();
 
 				if (PauseGuid != null)     //zdejmuje gracza z pauzy
 				{
@@ -277,8 +277,8 @@ namespace LastMinuteGame.Game
 		{
 			if (unpause)
 			{
-				if (tim.TimerValue > 0)
-					tim.StartTimer();
+				if (timer.TimerValue > 0)
+					timer.StartTimer();
 
 				if (PauseGuid != null)     //zdejmuje gracza z pauzy
 				{
