@@ -397,7 +397,7 @@ namespace LastMinuteGame.Tests
                 Game.Step(11);
                 Assert.Equal(GameState.GameOver, Logic.State);
                 Game.DrawFrame();
-                Assert.Equal("PLAYER ONE WON!", Field<string>(Game.UiManager, "textBox"));
+                Assert.Equal("PLAYER ONE WON!", Field<string>(Game.UiManager, "resultText"));
 
                 Game.Step(16);
                 Assert.Equal(GameState.Menu, Logic.State);

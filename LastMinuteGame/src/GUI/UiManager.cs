@@ -48,7 +48,7 @@ namespace LastMinuteGame.GUI
         private Texture2D pixel;
         private Texture2D menuPixels;
 
-        private string textBox;
+        private string resultText;
 
         /// <summary>
         /// Static and shared by all instances; each call to Init overwrites them.
@@ -215,7 +215,7 @@ namespace LastMinuteGame.GUI
             // Places the blackboard's reference point below top centre by half of its height
             // scaled by 0.4, the same factor used as its Scale. A 500-pixel-tall texture lands at
             // y = 500 / 2 * 0.4 = 100.
-            this.Blackboard = new Sprite(blackboard, UiManager.AbsolutePosition[ScreenAlignment.CenterTop] + Vector2.UnitY * (float)blackboard.Height / 2f * 0.4f);
+            this.Blackboard = new Sprite(blackboard, UiManager.AbsolutePosition[ScreenAlignment.CenterTop] + Vector2.UnitY * blackboard.Height / 2f * 0.4f);
 
             // The full-screen images are scaled against a 1080-pixel height: at 720 the scale is
             // 0.667, and at 1440 it is 1.333.
@@ -307,13 +307,9 @@ namespace LastMinuteGame.GUI
             // place.
             if (GamepadIcons.TryGetValue(button, out texture))
             {
-                List<string> playerText;
-                Viewport viewPort;
-
-                viewPort = new Viewport();
                 var index = (int)playerIndex;
-                viewPort = LastMinuteGame.Cameras[index].Viewport;
-                playerText = PlayerTexts[(int)index];
+                Viewport viewPort = LastMinuteGame.Cameras[index].Viewport;
+                List<string> playerText = PlayerTexts[index];
 
                 // Coordinates are relative to the player's viewport. The width is halved with
                 // integer division before 43 is added, so a 960-wide viewport gives x = 523.
@@ -457,7 +453,7 @@ namespace LastMinuteGame.GUI
                 return;
             }
             
-            Color filledColor = Color.OrangeRed;
+            Color backgroundColor = Color.OrangeRed;
             Color fillColor = Color.SpringGreen;
             Color borderColor = Color.Black;
 
@@ -473,7 +469,7 @@ namespace LastMinuteGame.GUI
             int barY = (int)(viewPort.Height * TextHeightFactor + barHeight + verticalMargin);
 
             // OrangeRed is passed as the background colour and SpringGreen as the fill.
-            DrawProgressBar(viewPort, progress.Value, new Rectangle(barX, barY, barWidth, barHeight), borderThickness, filledColor, fillColor, borderColor);
+            DrawProgressBar(viewPort, progress.Value, new Rectangle(barX, barY, barWidth, barHeight), borderThickness, backgroundColor, fillColor, borderColor);
         }
         #endregion
 
@@ -487,11 +483,11 @@ namespace LastMinuteGame.GUI
         {
             spriteBatch.Begin();
 
-            var menuColor = Color.White;
-            var sette1 = Color.White;
-            var sette2 = Color.White;
-            var sette4 = Color.White;
-            var sette5 = Color.White;
+            var option0Color = Color.White;
+            var option1Color = Color.White;
+            var option2Color = Color.White;
+            var option3Color = Color.White;
+            var option4Color = Color.White;
 
 
             // Both textures receive data inside the batch. Only pixel is drawn here, stretched
@@ -506,45 +502,45 @@ namespace LastMinuteGame.GUI
                 spriteBatch.DrawString(Fonts["titleSpriteFont72"], "MILKY THIEVES", new Vector2(screenWidth * 0.1f, screenHeight * 0.15f), Color.White);
 
                 if (this.LastMinuteGame.GameLogic.Menu.GetChosenOption() == 0)
-                    menuColor = Color.Red;
+                    option0Color = Color.Red;
 
                 else if (this.LastMinuteGame.GameLogic.Menu.GetChosenOption() == 1)
-                    sette1 = Color.Red;
+                    option1Color = Color.Red;
 
                 else if (this.LastMinuteGame.GameLogic.Menu.GetChosenOption() == 2)
-                    sette2 = Color.Red;
+                    option2Color = Color.Red;
 
-                spriteBatch.DrawString(Fonts["menuSpriteFont36"], "START GAME", new Vector2(screenWidth * 0.1f, screenHeight * 0.4f), menuColor);
-                spriteBatch.DrawString(Fonts["menuSpriteFont36"], "SETTINGS", new Vector2(screenWidth * 0.1f, screenHeight * 0.5f), sette1);
-                spriteBatch.DrawString(Fonts["menuSpriteFont36"], "EXIT", new Vector2(screenWidth * 0.1f, screenHeight * 0.6f), sette2);
+                spriteBatch.DrawString(Fonts["menuSpriteFont36"], "START GAME", new Vector2(screenWidth * 0.1f, screenHeight * 0.4f), option0Color);
+                spriteBatch.DrawString(Fonts["menuSpriteFont36"], "SETTINGS", new Vector2(screenWidth * 0.1f, screenHeight * 0.5f), option1Color);
+                spriteBatch.DrawString(Fonts["menuSpriteFont36"], "EXIT", new Vector2(screenWidth * 0.1f, screenHeight * 0.6f), option2Color);
             }
 
             else {
                 // Settings menu: the indexes 0 to 4 map to round time, round limit, traps,
                 // controller, and exit and save.
                 if (this.LastMinuteGame.GameLogic.Menu.GetChosenOption() == 0)
-                    menuColor = Color.Red;
+                    option0Color = Color.Red;
 
                 else if (this.LastMinuteGame.GameLogic.Menu.GetChosenOption() == 1)
-                    sette1 = Color.Red;
+                    option1Color = Color.Red;
 
                 else if (this.LastMinuteGame.GameLogic.Menu.GetChosenOption() == 2)
-                    sette2 = Color.Red;
+                    option2Color = Color.Red;
 
                 else if (this.LastMinuteGame.GameLogic.Menu.GetChosenOption() == 3)
-                    sette4 = Color.Red;
+                    option3Color = Color.Red;
 
                 else if (this.LastMinuteGame.GameLogic.Menu.GetChosenOption() == 4)
-                    sette5 = Color.Red;
+                    option4Color = Color.Red;
 
                 spriteBatch.DrawString(Fonts["menuSpriteFont36"], "SETTINGS", new Vector2(screenWidth * 0.1f, screenHeight * 0.15f), Color.White);
-                spriteBatch.DrawString(Fonts["menuSpriteFont36"], "ROUND TIME : " + LastMinuteGame.GameLogic.RoundTimer.ToString(), new Vector2(screenWidth * 0.1f, screenHeight * 0.35f), menuColor);
-                spriteBatch.DrawString(Fonts["menuSpriteFont36"], "ROUND LIMIT : " + LastMinuteGame.GameLogic.RoundLimit.ToString(), new Vector2(screenWidth * 0.1f, screenHeight * 0.45f), sette1);
-                spriteBatch.DrawString(Fonts["menuSpriteFont36"], "TRAPS ACTIVE WHOLE TIME: " + (LastMinuteGame.GameLogic.TrapsAreActiveImmediatly ? "ON" : "OFF"), new Vector2(screenWidth * 0.1f, screenHeight * 0.55f), sette2);
+                spriteBatch.DrawString(Fonts["menuSpriteFont36"], "ROUND TIME : " + LastMinuteGame.GameLogic.RoundTimer.ToString(), new Vector2(screenWidth * 0.1f, screenHeight * 0.35f), option0Color);
+                spriteBatch.DrawString(Fonts["menuSpriteFont36"], "ROUND LIMIT : " + LastMinuteGame.GameLogic.RoundLimit.ToString(), new Vector2(screenWidth * 0.1f, screenHeight * 0.45f), option1Color);
+                spriteBatch.DrawString(Fonts["menuSpriteFont36"], "TRAPS ACTIVE WHOLE TIME: " + (LastMinuteGame.GameLogic.TrapsAreActiveImmediatly ? "ON" : "OFF"), new Vector2(screenWidth * 0.1f, screenHeight * 0.55f), option2Color);
                 // The controller line reads "XBOX ONE" when ControllerType is XboxOne and "PS4"
                 // for any other type.
-                spriteBatch.DrawString(Fonts["menuSpriteFont36"], "CONTROLLER: " + (Controller.ControllerType == ControllerType.XboxOne ? "XBOX ONE" : "PS4"), new Vector2(screenWidth * 0.1f, screenHeight * 0.65f), sette4);
-                spriteBatch.DrawString(Fonts["menuSpriteFont36"], "EXIT & SAVE", new Vector2(screenWidth * 0.1f, screenHeight * 0.8f), sette5);
+                spriteBatch.DrawString(Fonts["menuSpriteFont36"], "CONTROLLER: " + (Controller.ControllerType == ControllerType.XboxOne ? "XBOX ONE" : "PS4"), new Vector2(screenWidth * 0.1f, screenHeight * 0.65f), option3Color);
+                spriteBatch.DrawString(Fonts["menuSpriteFont36"], "EXIT & SAVE", new Vector2(screenWidth * 0.1f, screenHeight * 0.8f), option4Color);
             }
 
             spriteBatch.End();
@@ -590,7 +586,7 @@ namespace LastMinuteGame.GUI
                 // The anchor is the ScreenAlignment whose numeric value is three times the player
                 // index, so player 0 uses value 0 and player 1 uses value 3. A value with no entry
                 // in AbsolutePosition would make DrawString throw.
-                ScreenAlignment align = (ScreenAlignment) ((int) i * 3);
+                ScreenAlignment align = (ScreenAlignment)(i * 3);
                 // The x offset grows with the player index: 96 pixels for player 0 and 192 for
                 // player 1.
                 DrawStringOutlined(Fonts["menuSpriteFont36"], "Points collected: " + LastMinuteGame.Players[i].PointsCollectedThisTurn, align, 
@@ -668,12 +664,12 @@ namespace LastMinuteGame.GUI
                     {
                         info = String.Format(tileFormat, LastMinuteGame.Players[i].CurrentTile.Position.X, LastMinuteGame.Players[i].CurrentTile.Position.Y);
                         // Uses the same index-times-three anchor choice as DrawRoundSummary.
-                        DrawString(Fonts["spriteFont18"], info, (ScreenAlignment)((int)i * 3), position, TextAlignment.Left, Color.White);
+                        DrawString(Fonts["spriteFont18"], info, (ScreenAlignment)(i * 3), position, TextAlignment.Left, Color.White);
                     } 
                     position += Vector2.UnitY * 30f;
                     if(LastMinuteGame.Players[i].SelectedTile != null) {
                         info = String.Format(selectedTileFormat, LastMinuteGame.Players[i].SelectedTile.Position.X, LastMinuteGame.Players[i].SelectedTile.Position.Y);
-                        DrawString(Fonts["spriteFont18"], info, (ScreenAlignment)((int)i * 3), position, TextAlignment.Left, Color.White);
+                        DrawString(Fonts["spriteFont18"], info, (ScreenAlignment)(i * 3), position, TextAlignment.Left, Color.White);
                     }
                 }
             }
@@ -797,20 +793,20 @@ namespace LastMinuteGame.GUI
             {
                 // The winner is decided by Points alone; equal points give a draw, and the other
                 // totals only appear as listed numbers.
-                textBox = "IT'S A DRAW!";
+                resultText = "IT'S A DRAW!";
             }
             else if (LastMinuteGame.Players[0].Points > LastMinuteGame.Players[1].Points)
             {
-                textBox = "PLAYER ONE WON!";
+                resultText = "PLAYER ONE WON!";
             }
             else
             {
-                textBox = "PLAYER TWO WON!";
+                resultText = "PLAYER TWO WON!";
             }
 
-            // The result line is centred 108 pixels above the bottom centre. textBox keeps the
+            // The result line is centred 108 pixels above the bottom centre. resultText keeps the
             // last result between calls.
-            DrawStringOutlined(Fonts["menuSpriteFont36"], textBox, ScreenAlignment.CenterBottom, Vector2.UnitY * -108f, TextAlignment.Center, Color.White, 5f);
+            DrawStringOutlined(Fonts["menuSpriteFont36"], resultText, ScreenAlignment.CenterBottom, Vector2.UnitY * -108f, TextAlignment.Center, Color.White, 5f);
 
             this.spriteBatch.End();
         }
