@@ -94,11 +94,11 @@ namespace LastMinuteGame.Game
 
             if (sender is ButtonsMinigame mg)
             {
-                int falseScore = mg.Score;
+                int score = mg.Score;
                 // A score of 0 yields no food; a negative score yields food with a negative value.
-                if (falseScore != 0)
+                if (score != 0)
                 {
-                    Food food = new Food(falseScore);
+                    Food food = new Food(score);
                     player.CurrentState = Player.State.Idle;
                     XACTSoundControler.SoundBank.PlayCue("Minigame_succes");
                     if (mg.Player.PlayerIndex == PlayerIndex.One)

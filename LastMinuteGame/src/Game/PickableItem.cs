@@ -78,8 +78,8 @@ namespace LastMinuteGame.Game
                 // After swinging for |Value| * 5 ms, positive food settles on the positive colour
                 // and all other values on the negative one. A value of 120 swings for 600 ms and
                 // -40 for 200 ms; 0 skips the swing and pulses from a random colour.
-                int minimumTimeToPressTheButtonXD = System.Math.Abs(item.Value) * 5;
-                illumination = new Illumination(isPositive, minimumTimeToPressTheButtonXD);
+                int timeForChange = System.Math.Abs(item.Value) * 5;
+                illumination = new Illumination(isPositive, timeForChange);
             }
         }
     }
