@@ -40,12 +40,12 @@ namespace LastMinuteGame
         SpriteBatch spriteBatch;
 
         /// <summary>
-        /// sceneRT1 holds the unresolved half-float scene; selectionRenderTarget is a full-size
-        /// single-channel selection mask; selectionRenderTarget2 is a half-size pass over that
-        /// mask; selectionRenderTarget3 holds the tone-mapped image and has a mip chain for
+        /// sceneRenderTarget holds the unresolved half-float scene; selectionRenderTarget is a
+        /// full-size single-channel selection mask; selectionRenderTarget2 is a half-size pass over
+        /// that mask; toneMappedRenderTarget holds the tone-mapped image and has a mip chain for
         /// exposure metering.
         /// </summary>
-        RenderTarget2D sceneRT1, selectionRenderTarget, selectionRenderTarget2, selectionRenderTarget3;
+        RenderTarget2D sceneRenderTarget, selectionRenderTarget, selectionRenderTarget2, toneMappedRenderTarget;
 
         #region CubeMaps
         /// <summary>
@@ -105,7 +105,7 @@ namespace LastMinuteGame
         /// </summary>
         private float exposure = 1;
         /// <summary>
-        /// True until the first non-menu Draw, when selectionRenderTarget3 has not yet been
+        /// True until the first non-menu Draw, when toneMappedRenderTarget has not yet been
         /// rendered and cannot be metered.
         /// </summary>
         private bool firstFrame = true;
@@ -150,7 +150,7 @@ namespace LastMinuteGame
 
             // Half-float colour keeps values above 1 for the HDR pass, and the 24-bit depth buffer
             // serves the 3D scene drawn into it.
-            sceneRT1 = new RenderTarget2D(GraphicsDevice, width, height, true, SurfaceFormat.HalfVector4, DepthFormat.Depth24);
+            sceneRenderTarget = new RenderTarget2D(GraphicsDevice, width, height, true, SurfaceFormat.HalfVector4, DepthFormat.Depth24);
             // Single-channel mask with no depth: only the selected objects are drawn into it, with
             // the depth test turned off.
             selectionRenderTarget = new RenderTarget2D(GraphicsDevice, width, height, false, SurfaceFormat.Single, DepthFormat.None);
@@ -158,7 +158,7 @@ namespace LastMinuteGame
             selectionRenderTarget2 = new RenderTarget2D(GraphicsDevice, width / 2, height / 2, false, SurfaceFormat.Single, DepthFormat.None);
             // Receives the tone-mapped image; its mip chain lets FindAverage read the whole
             // picture's average from the smallest level.
-            selectionRenderTarget3 = new RenderTarget2D(GraphicsDevice, width, height, true, SurfaceFormat.HalfVector4, DepthFormat.None);
+            toneMappedRenderTarget = new RenderTarget2D(GraphicsDevice, width, height, true, SurfaceFormat.HalfVector4, DepthFormat.None);
 
             // Must exist before base.Initialize, because base.Initialize runs LoadContent, which
             // builds the UiManager from this sprite batch.
@@ -536,9 +536,8 @@ namespace LastMinuteGame
             // Behaviours are pruned after the loop for the same reason as minigames.
             Behaviours.RemoveAll(b => b.IsDestroyed == true);
 
-            // The cast makes each call go through the GameComponent type.
             for (int i = 0; i < Players.Count; i++)
-                ((GameComponent)Players[i]).Update(gameTime);
+                Players[i].Update(gameTime);
 
             // Input is refreshed after the players have updated and before the per-player
             // interfaces read it.
@@ -582,14 +581,14 @@ namespace LastMinuteGame
                 // Meters the image tone-mapped in the previous frame, so exposure always trails
                 // the picture by one frame.
                 if(!firstFrame)
-                    exposure = FindAverage(selectionRenderTarget3);
+                    exposure = FindAverage(toneMappedRenderTarget);
                 else {
                     
-                    // selectionRenderTarget3 has not been drawn yet on the first frame, so
+                    // toneMappedRenderTarget has not been drawn yet on the first frame, so
                     // exposure keeps its current value.
                     firstFrame = false;
                 }
-                GraphicsDevice.SetRenderTarget(sceneRT1);
+                GraphicsDevice.SetRenderTarget(sceneRenderTarget);
                 GraphicsDevice.Clear(Color.Black);
                 // Alpha blending is on for the entity pass and is reset to Opaque before the HDR
                 // resolve.
@@ -669,7 +668,7 @@ namespace LastMinuteGame
                 }else {
                     spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Opaque, SamplerState.LinearClamp,
                     DepthStencilState.None, null);
-                    spriteBatch.Draw(selectionRenderTarget3, graphics.GraphicsDevice.PresentationParameters.Bounds, Color.White);                    
+                    spriteBatch.Draw(toneMappedRenderTarget, graphics.GraphicsDevice.PresentationParameters.Bounds, Color.White);                    
                     spriteBatch.End();
                 }
                 // Drawn after the scene so in-game UI sits on top of the composited image.
@@ -831,11 +830,11 @@ namespace LastMinuteGame
         /// Reads the average scene color from the smallest mip level, turns it into a luminance
         /// and eases the current exposure towards the value that matches it.
         /// </summary>
-        private float FindAverage(RenderTarget2D selectionRenderTarget3) {
+        private float FindAverage(RenderTarget2D toneMappedRenderTarget) {
             // Reads one half-float texel from the last mip level, the most reduced copy of the
             // whole tone-mapped image.
             HalfVector4[] colors1D = new HalfVector4[1];
-            selectionRenderTarget3.GetData(selectionRenderTarget3.LevelCount - 1, null, colors1D, 0, 1);
+            toneMappedRenderTarget.GetData(toneMappedRenderTarget.LevelCount - 1, null, colors1D, 0, 1);
 
             Vector4 color4 = colors1D[0].ToVector4();
             // Rec. 709 luminance weights applied to the averaged red, green and blue.
@@ -851,10 +850,10 @@ namespace LastMinuteGame
         private void DrawHDR() {
 
             // select the texture our rendering to allow us to use it for screen post procesing
-            graphics.GraphicsDevice.SetRenderTarget(selectionRenderTarget3);
+            graphics.GraphicsDevice.SetRenderTarget(toneMappedRenderTarget);
 
             // set the shader parameters
-            Effects.HDR.Parameters["Scene"].SetValue(sceneRT1);
+            Effects.HDR.Parameters["Scene"].SetValue(sceneRenderTarget);
             // Gamma and exposure are set every frame, so runtime changes to either take effect on
             // the next resolve.
             Effects.HDR.Parameters["gamma"].SetValue(gamma);
@@ -865,7 +864,7 @@ namespace LastMinuteGame
             // frame's values.
             Effects.HDR.CurrentTechnique.Passes[0].Apply();
 
-            // The quad writes the tone-mapped scene to every pixel of selectionRenderTarget3.
+            // The quad writes the tone-mapped scene to every pixel of toneMappedRenderTarget.
             FullScreenQuad.Render(graphics.GraphicsDevice);
             // Rebinds the back buffer for the outline or copy step that follows.
             graphics.GraphicsDevice.SetRenderTarget(null);
@@ -919,7 +918,7 @@ namespace LastMinuteGame
             // The final pass needs the raw mask, the tone-mapped scene and the half-size result
             // together.
             Effects.OutlineEffect.FillTexture = selectionRenderTarget;
-            Effects.OutlineEffect.SceneTexture = selectionRenderTarget3;
+            Effects.OutlineEffect.SceneTexture = toneMappedRenderTarget;
             Effects.OutlineEffect.GrabTexture = selectionRenderTarget2;
             Effects.OutlineEffect.CurrentTechnique.Passes[1].Apply();
 
