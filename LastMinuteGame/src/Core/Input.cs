@@ -336,10 +336,10 @@ namespace LastMinuteGame.Core
 			{
 				using (System.IO.TextReader tr = System.IO.File.OpenText(Settings.Path + filename))
 				{
-					// bare matches section headers. input matches name=value lines whose name ends
+					// header matches section headers. input matches name=value lines whose name ends
 					// in a known suffix: group 1 is the full binding key, group 2 the suffix, and
 					// group 3 the value name.
-					var bare = new Regex(@"^\[Player(One|Two|Three|Four)\]$");
+					var header = new Regex(@"^\[Player(One|Two|Three|Four)\]$");
 					var input = new Regex(@"^(\w+(KB[+-]?|Btn|Axis))=(\w+)$");
 					// Binding lines go to the section of the most recent header. A binding that
 					// comes before any header has no section to write to, and the resulting
@@ -349,11 +349,11 @@ namespace LastMinuteGame.Core
 					string line;
 					while ((line = tr.ReadLine()) != null)
 					{
-						var barematch = bare.Match(line);
+						var headerMatch = header.Match(line);
 						var inputmatch = input.Match(line);
-						if (barematch.Success)
+						if (headerMatch.Success)
 						{
-							currPlayerIndex = (PlayerIndex)Enum.Parse(typeof(PlayerIndex), barematch.Groups[1].Captures[0].Value);
+							currPlayerIndex = (PlayerIndex)Enum.Parse(typeof(PlayerIndex), headerMatch.Groups[1].Captures[0].Value);
 							// A repeated header starts its section over, dropping the bindings
 							// read earlier for that player.
 							inputList[currPlayerIndex] = new Dictionary<string, object>();

@@ -92,7 +92,7 @@ namespace LastMinuteGame.Core
                     // Both stay null until the first recognised header, so key lines above any
                     // header are skipped.
                     SettingsCategory? category = null;
-                    PropertyInfo[] PI = null;
+                    PropertyInfo[] properties = null;
                     PropertyInfo var = null;
                     string line = reader.ReadLine();
                     while (line != null)
@@ -106,26 +106,26 @@ namespace LastMinuteGame.Core
                             switch (categoryMatch.Groups[1].Captures[0].Value)
                             {
                                 case "Core":
-                                    PI = instance.core.GetType().GetProperties();
+                                    properties = instance.core.GetType().GetProperties();
                                     category = SettingsCategory.Core;
                                     break;
                                 case "Physics":
-                                    PI = instance.physics.GetType().GetProperties();
+                                    properties = instance.physics.GetType().GetProperties();
                                     category = SettingsCategory.Physics;
                                     break;
                                 case "Game":
-                                    PI = instance.game.GetType().GetProperties();
+                                    properties = instance.game.GetType().GetProperties();
                                     category = SettingsCategory.Game;
                                     break;
                                 default:
                                     break;
                             }
                         }
-                        else if (variableMatch.Success && PI != null && category != null)
+                        else if (variableMatch.Success && properties != null && category != null)
                         {
                             // Single throws when the key names no property of the current group,
                             // which ends parsing in the catch.
-                            var = PI.Where(p => p.Name == variableMatch.Groups[1].Captures[0].Value).Single();
+                            var = properties.Where(p => p.Name == variableMatch.Groups[1].Captures[0].Value).Single();
                             object value = null;
                             // The switch is on the CLR type name, so "Single" is float and "Int32"
                             // is int; ControllerType text goes through Enum.Parse, so a member
