@@ -27,9 +27,8 @@ namespace LastMinuteGame.Game
 		public override void OnTriggerEnter(Entity caller)
 		{
 			base.OnTriggerEnter(caller);
-			if (caller is Player)
+			if (caller is Player player)
 			{
-				var player = caller as Player;
 				XACTSoundControler.SoundBank.PlayCue("Bonus_pickup");
 
 				// Behaviours are keyed by their runtime type name.

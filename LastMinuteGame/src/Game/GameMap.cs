@@ -51,7 +51,7 @@ namespace LastMinuteGame.Game
 				if (tiles1Dirty)
 				{
                     tiles1 = Tiles.Where(pt => IsTile1(pt.Key)).Select(t => t.Value).ToList();
-                    (tiles1Dirty) = false;
+                    tiles1Dirty = false;
                 }
 				return tiles1;
 			}
@@ -63,7 +63,7 @@ namespace LastMinuteGame.Game
 				if (tiles2Dirty)
 				{
                     tiles2 = Tiles.Where(pt => IsTile2(pt.Key)).Select(t => t.Value).ToList();
-                    (tiles2Dirty) = false;
+                    tiles2Dirty = false;
 				}
 				return tiles2;
 			}

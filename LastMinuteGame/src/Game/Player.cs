@@ -127,22 +127,22 @@ namespace LastMinuteGame.Game {
         /// </summary>
         public List<Tile> CollidableTiles {
             get {
-                List<Tile> colliableTiles = new List<Tile>();
+                List<Tile> collidableTiles = new List<Tile>();
 
                 if (CurrentTile != null) {
-                    colliableTiles.Add(CurrentTile);
+                    collidableTiles.Add(CurrentTile);
 
-                    if (CurrentTile.North != null) colliableTiles.Add(CurrentTile.North);
-                    if (CurrentTile.South != null) colliableTiles.Add(CurrentTile.South);
-                    if (CurrentTile.East != null) colliableTiles.Add(CurrentTile.East);
-                    if (CurrentTile.West != null) colliableTiles.Add(CurrentTile.West);
-                    if (CurrentTile.NorthEast != null) colliableTiles.Add(CurrentTile.NorthEast);
-                    if (CurrentTile.NorthWest != null) colliableTiles.Add(CurrentTile.NorthWest);
-                    if (CurrentTile.SouthEast != null) colliableTiles.Add(CurrentTile.SouthEast);
-                    if (CurrentTile.SouthWest != null) colliableTiles.Add(CurrentTile.SouthWest);
+                    if (CurrentTile.North != null) collidableTiles.Add(CurrentTile.North);
+                    if (CurrentTile.South != null) collidableTiles.Add(CurrentTile.South);
+                    if (CurrentTile.East != null) collidableTiles.Add(CurrentTile.East);
+                    if (CurrentTile.West != null) collidableTiles.Add(CurrentTile.West);
+                    if (CurrentTile.NorthEast != null) collidableTiles.Add(CurrentTile.NorthEast);
+                    if (CurrentTile.NorthWest != null) collidableTiles.Add(CurrentTile.NorthWest);
+                    if (CurrentTile.SouthEast != null) collidableTiles.Add(CurrentTile.SouthEast);
+                    if (CurrentTile.SouthWest != null) collidableTiles.Add(CurrentTile.SouthWest);
                 }
 
-                return colliableTiles;
+                return collidableTiles;
             }
         }
 
@@ -343,10 +343,8 @@ namespace LastMinuteGame.Game {
             Vector3 movementDirection = Vector3.Zero;
             // The Z axis is taken from the inverted vertical input and X from the horizontal
             // input, so the stick maps onto the ground plane.
-            var InvertedVertical = LastMinuteGame.Input.GetAxis(PlayerIndex, "InvertedVertical");
-            movementDirection.Z = InvertedVertical;
-            var Horizontal = LastMinuteGame.Input.GetAxis(PlayerIndex, "Horizontal");
-            movementDirection.X = Horizontal;
+            movementDirection.Z = LastMinuteGame.Input.GetAxis(PlayerIndex, "InvertedVertical");
+            movementDirection.X = LastMinuteGame.Input.GetAxis(PlayerIndex, "Horizontal");
 
             // Only vectors longer than 1 are normalized, so diagonals do not move faster while
             // partial stick deflection keeps its analog speed. For example, (1, 1) with length

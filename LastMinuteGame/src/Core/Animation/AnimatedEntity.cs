@@ -49,11 +49,6 @@ namespace LastMinuteGame.Core.Animation
             // The 'as' cast yields null if the Tag holds anything other than ModelExtra.
             modelExtra = model.Tag as AnimationAux.ModelExtra;
 
-            VertexElement[] elements = model.Meshes[0].MeshParts[0].VertexBuffer.VertexDeclaration.GetVertexElements();
-            bool found = false;
-            foreach (var element in elements)
-                found |= element.VertexElementUsage == VertexElementUsage.BlendWeight;
-
             ObtainBones();
         }
 

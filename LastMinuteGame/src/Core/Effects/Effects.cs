@@ -8,7 +8,7 @@ namespace LastMinuteGame.Core.Effects
 {
     public struct Effects
     {
-        public Microsoft.Xna.Framework.Graphics.Effect HDR { get; set; }
+        public Effect HDR { get; set; }
         public OutlineEffect OutlineEffect { get; set; }
         public Effect SkyboxEffect { get; set; }
         public Effect Mirror { get; set; }
